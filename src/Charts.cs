@@ -1,0 +1,403 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+
+namespace MiveZa
+{
+    internal static class Draw
+    {
+        public static void Ring(Graphics g, Rectangle r, double pct, Color c, int thick)
+        {
+            g.SmoothingMode = SmoothingMode.AntiAlias;
+            // The pen is centred on the ellipse outline, so the box is inset by half the stroke on
+            // each side to keep the ring inside r. With r 100 wide and thick 10, the box starts 5
+            // in and is 90 wide.
+            Rectangle box = new Rectangle(r.X + thick / 2, r.Y + thick / 2,
+                                          r.Width - thick, r.Height - thick);
+            using (Pen track = new Pen(Ui.Empty, thick))
+                g.DrawEllipse(track, box);
+            if (pct > 0)
+                using (Pen arc = new Pen(c, thick))
+                {
+                    arc.StartCap = arc.EndCap = LineCap.Round;
+                    // Sweep is pct * 3.6 degrees clockwise from -90 (twelve o'clock), with pct
+                    // capped at 100, so 25 gives a 90-degree quarter ring and anything above 100
+                    // draws a full circle. A pct of zero or below draws only the track.
+                    g.DrawArc(arc, box, -90, (float)(Math.Min(100, pct) * 3.6));
+                }
+            // Smoothing is switched back off because the same Graphics goes on to draw crisp lines
+            // and text.
+            g.SmoothingMode = SmoothingMode.None;
+        }
+
+        /// <summary>Height a piece of colour-coded <paramref name="a"/> advice needs
+        /// at this width, to match <see cref="Advice(Graphics,Rectangle,Advice)"/>.</summary>
+        public static int AdviceHeight(int w, Advice a)
+        {
+            // This must add up exactly like the drawing code in Advice: 18 above the title, 4
+            // under it, 8 before each bullet line and 18 at the bottom. Changing one side without
+            // the other clips the note or leaves a gap.
+            int h = Ui.S(18) + Ui.TextH(a.Title, Ui.B(17), w - Ui.S(64)) + Ui.S(4);
+            foreach (string line in a.Lines)
+                h += Ui.S(8) + Ui.TextH(line, Ui.F(15), w - Ui.S(58));
+            return h + Ui.S(18);
+        }
+
+        /// <summary>A coloured, iconned note with a title and bulleted lines.</summary>
+        public static void Advice(Graphics g, Rectangle r, Advice a)
+        {
+            Color[] c = Ui.Kind(a.Kind);
+            Ui.FillRound(g, r, Ui.S(12), c[0], c[1]);
+            string icon = a.Kind == Ui.OK ? "\uE73E" : a.Kind == Ui.Alert ? "\uE711"
+                        : a.Kind == Ui.Warn ? "\uE7BA" : "\uE946";
+            Ui.Glyph(g, icon, 17, c[3], new Rectangle(r.X + Ui.S(16), r.Y + Ui.S(16),
+                                                      Ui.S(22), Ui.S(26)));
+
+            int tx = r.X + Ui.S(46), tw = r.Width - Ui.S(64);
+
+            // Measured with the exact call used to draw, so the title never runs
+            // into the first bullet.
+            int titleH = Ui.TextH(a.Title, Ui.B(17), r.Width - Ui.S(64));
+            Ui.Draw(g, a.Title, Ui.B(17), c[2],
+                    new Rectangle(tx, r.Y + Ui.S(18), tw, titleH + 2),
+                    TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl
+                    | TextFormatFlags.NoPrefix);
+
+            // The first bullet starts under the measured title height, so a title that wraps to
+            // two lines pushes every bullet down.
+            int y = r.Y + Ui.S(18) + titleH + Ui.S(4);
+            foreach (string line in a.Lines)
+            {
+                y += Ui.S(8);
+                int h = Ui.TextH(line, Ui.F(15), r.Width - Ui.S(58));
+                using (SolidBrush b = new SolidBrush(c[3]))
+                {
+                    g.SmoothingMode = SmoothingMode.AntiAlias;
+                    // The bullet dot sits 8 below the line's top so that it lines up with the
+                    // first text line, not the middle of a wrapped block.
+                    g.FillEllipse(b, r.X + Ui.S(26), y + Ui.S(8), Ui.S(6), Ui.S(6));
+                    g.SmoothingMode = SmoothingMode.None;
+                }
+                Ui.Draw(g, line, Ui.F(15), Ui.Text,
+                        new Rectangle(r.X + Ui.S(46), y, r.Width - Ui.S(58), h + 2),
+                        TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl
+                        | TextFormatFlags.NoPrefix);
+                // Each line advances by its own wrapped height, which is what AdviceHeight sums
+                // up.
+                y += h;
+            }
+        }
+
+        /// <summary>One traffic-light row: marker, name, detail.</summary>
+        public static void CheckRow(Graphics g, Rectangle r, Check c)
+        {
+            Color[] col = Ui.Kind(c.Kind);
+            int d = Ui.S(26);
+            Rectangle dot = new Rectangle(r.X, r.Y + (r.Height - d) / 2, d, d);
+
+            g.SmoothingMode = SmoothingMode.AntiAlias;
+            using (SolidBrush b = new SolidBrush(col[0]))
+                g.FillEllipse(b, dot);
+            g.SmoothingMode = SmoothingMode.None;
+
+            string icon = c.Kind == Ui.OK ? "\uE73E" : c.Kind == Ui.Alert ? "\uE711"
+                        : c.Kind == Ui.Warn ? "!" : "\uE946";
+            Ui.Glyph(g, icon, 11, col[3], dot);
+            if (c.Kind == Ui.Warn)
+                Ui.Draw(g, "!", Ui.Bold(15), col[3], dot,
+                        TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter
+                        | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
+
+            // The name gets its measured width plus 12 but never more than half the row, so the
+            // right-aligned detail always keeps at least the other half.
+            int nameW = Math.Min(r.Width / 2, Ui.TextW(c.Name, Ui.F(15.5f)) + Ui.S(12));
+            Ui.Draw(g, c.Name, Ui.F(15.5f), Ui.Text,
+                    new Rectangle(r.X + d + Ui.S(12), r.Y, nameW, r.Height),
+                    TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
+                    | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
+
+            // Only alert rows colour their detail red. Every other kind uses the muted colour.
+            Ui.Draw(g, c.Detail, Ui.F(14.5f), c.Kind == Ui.Alert ? Ui.RedText : Ui.Muted,
+                    new Rectangle(r.X + d + Ui.S(12) + nameW, r.Y,
+                                  r.Width - d - Ui.S(12) - nameW, r.Height),
+                    TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
+                    | TextFormatFlags.Right | TextFormatFlags.SingleLine
+                    | TextFormatFlags.NoPrefix);
+        }
+
+        /// <summary>A polyline chart over a fixed vertical range with quiet gridlines.</summary>
+        public static void Lines(Graphics g, Rectangle r, List<float[]> series,
+                                 List<Color> colors, float min, float max,
+                                 int gridLines, string unit)
+        {
+            using (Font axis = Ui.F(12.5f))
+            {
+                int left = Ui.S(56);
+                Rectangle plot = new Rectangle(r.X + left, r.Y + Ui.S(6),
+                                               r.Width - left, r.Height - Ui.S(12));
+
+                using (Pen grid = new Pen(Ui.Border) { DashStyle = DashStyle.Dash })
+                for (int i = 0; i <= gridLines; i++)
+                {
+                    // Gridline i sits at i/gridLines of the plot height, measured up from the
+                    // bottom. With gridLines 4 and a plot 200 high, the lines fall at 0, 50, 100,
+                    // 150 and 200. A gridLines of zero divides by zero here.
+                    int y = plot.Bottom - (int)(plot.Height * i / (float)gridLines);
+                    g.DrawLine(grid, plot.X, y, plot.Right, y);
+                    // The label is the value at that gridline. For min 0, max 100 and 4 lines,
+                    // that gives 0, 25, 50, 75 and 100.
+                    float v = min + (max - min) * i / gridLines;
+                    Ui.Draw(g, Ui.Num(v, 0) + unit, axis, Ui.Faint,
+                            new Rectangle(r.X, y - Ui.S(10), left - Ui.S(8), Ui.S(20)),
+                            TextFormatFlags.Right | TextFormatFlags.VerticalCenter
+                            | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix
+                            | TextFormatFlags.EndEllipsis);
+                }
+
+                g.SmoothingMode = SmoothingMode.AntiAlias;
+                for (int s = 0; s < series.Count; s++)
+                {
+                    float[] vals = series[s];
+                    if (vals.Length < 1) continue;
+
+                    // A missing reading (NaN) breaks the line instead of
+                    // dropping to the bottom of the range.
+                    var pts = new List<PointF>();
+                    // Each call draws the run collected so far and then empties it. A run with a
+                    // single point has no line segment to draw, so it is shown as a 4-pixel dot.
+                    Action flush = delegate
+                    {
+                        if (pts.Count == 1)
+                            using (SolidBrush b = new SolidBrush(colors[s]))
+                                g.FillEllipse(b, pts[0].X - 2, pts[0].Y - 2, 4, 4);
+                        if (pts.Count > 1)
+                            using (Pen line = new Pen(colors[s], Ui.S(2.5f))
+                                   { LineJoin = LineJoin.Round })
+                                g.DrawLines(line, pts.ToArray());
+                        pts.Clear();
+                    };
+
+                    for (int i = 0; i < vals.Length; i++)
+                    {
+                        if (float.IsNaN(vals[i])) { flush(); continue; }
+                        // Points spread evenly across the plot, with the first at the left edge
+                        // and the last at the right. A series with a single value is placed at the
+                        // right edge.
+                        float x = plot.X + (vals.Length == 1 ? plot.Width
+                                  : plot.Width * i / (float)(vals.Length - 1));
+                        // Values outside min..max are clamped to the plot edge instead of spilling
+                        // out of it. Equal min and max make this division undefined.
+                        float norm = Math.Max(0, Math.Min(1, (vals[i] - min) / (max - min)));
+                        pts.Add(new PointF(x, plot.Bottom - norm * plot.Height));
+                    }
+                    // This draws the run left over after the last reading.
+                    flush();
+                }
+                g.SmoothingMode = SmoothingMode.None;
+            }
+        }
+    }
+
+    /// <summary>The device name and a summary line, with export and copy buttons.</summary>
+    internal class HeroCard : Card
+    {
+        public RoundButton Export, Copy;
+        public string DeviceName = "", Line = "", Glyph2 = "\uE7F8";
+        public HeroCard()
+        {
+            Export = new RoundButton { Primary = true, Glyph = "\uE74E" };
+            Copy   = new RoundButton { Glyph = "\uE8C8" };
+            Controls.Add(Export);
+            Controls.Add(Copy);
+        }
+        public override int Measure(int width)
+        {
+            // Wide cards put the buttons beside the text in one band. Narrow ones need the taller
+            // layout, with the buttons on their own row underneath.
+            return width >= Ui.S(860) ? Ui.S(132) : Ui.S(196);
+        }
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            int ew = Export.PreferredWidth(), cw = Copy.PreferredWidth();
+            bool wide = Width >= Ui.S(860);
+            // This uses the same 860 breakpoint as Measure and PaintBody. All three must change
+            // together or the buttons will overlap the text.
+            int by = wide ? (Height - Ui.S(44)) / 2 : Height - Ui.S(68);
+            int bx = wide ? Width - Pad - ew - cw - Ui.S(12) : Pad + Ui.S(90);
+            Copy.SetBounds(bx, by, cw, Ui.S(44));
+            // Export sits to the right of Copy with a 12 gap, so in the wide layout the pair ends
+            // Pad from the right edge.
+            Export.SetBounds(bx + cw + Ui.S(12), by, ew, Ui.S(44));
+        }
+        protected override void PaintBody(Graphics g, Rectangle b)
+        {
+            int icon = Ui.S(72);
+            Rectangle ic = new Rectangle(Pad, Ui.S(30), icon, icon);
+            using (LinearGradientBrush grad = new LinearGradientBrush(ic,
+                       Color.FromArgb(91, 94, 236), Color.FromArgb(129, 140, 248), 45f))
+            using (GraphicsPath p = Ui.Round(ic, Ui.S(18)))
+            {
+                g.SmoothingMode = SmoothingMode.AntiAlias;
+                g.FillPath(grad, p);
+                g.SmoothingMode = SmoothingMode.None;
+            }
+            this.Main_Glyph(g, ic);
+
+            int tx = ic.Right + Ui.S(20);
+            // In the wide layout the text stops 16 short of the Copy button. In the narrow layout
+            // the buttons sit lower down, so the text can run to the padding.
+            int maxW = Width < Ui.S(860) ? Width - Pad : Copy.Left - Ui.S(16);
+            Ui.Draw(g, DeviceName, Ui.B(25), Ui.Text,
+                    new Rectangle(tx, Ui.S(30), maxW - tx, Ui.S(38)),
+                    TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
+                    | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
+            Ui.Draw(g, Line, Ui.F(15), Ui.Muted,
+                    new Rectangle(tx, Ui.S(70), maxW - tx, Ui.S(28)),
+                    TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
+                    | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
+        }
+
+        private void Main_Glyph(Graphics g, Rectangle ic)
+        {
+            Ui.Glyph(g, Glyph2, 30, Color.White, ic);
+        }
+    }
+
+    /// <summary>Label, big value, small subline - with a hover cursor for cards that drill down.</summary>
+    internal class TileCard : Card
+    {
+        public Action Clicked;
+        public string Label = "", Value = "", Sub = "";
+        public Color Tint = Ui.Accent;
+        public TileCard() { Cursor = Cursors.Hand; }
+        public override int Measure(int width) { return Ui.S(128); }
+
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            // The handler runs before the base event, so subscribers to MouseClick see the click
+            // after the drill-down has started.
+            if (Clicked != null) Clicked();
+            base.OnMouseClick(e);
+        }
+
+        protected override void PaintBody(Graphics g, Rectangle b)
+        {
+            Rectangle ic = new Rectangle(Pad, Ui.S(22), Ui.S(40), Ui.S(40));
+            Ui.FillRound(g, ic, Ui.S(10), Color.FromArgb(28, Tint), Color.Empty);
+            Ui.Glyph(g, Icon ?? "\uE946", 18, Tint, ic);
+
+            Ui.Draw(g, Label, Ui.F(14.5f), Ui.Muted,
+                    new Rectangle(ic.Right + Ui.S(12), ic.Y, Width - ic.Right - Ui.S(12) - Pad, ic.Height),
+                    TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
+                    | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
+            Ui.Draw(g, Value, Ui.B(18), Ui.Text,
+                    new Rectangle(Pad, Ui.S(70), Width - Pad * 2, Ui.S(26)),
+                    TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
+                    | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
+            Ui.Draw(g, Sub, Ui.F(13.5f), Ui.Muted,
+                    new Rectangle(Pad, Ui.S(96), Width - Pad * 2, Ui.S(22)),
+                    TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
+                    | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
+        }
+    }
+
+    /// <summary>A card of check rows under an optional verdict.</summary>
+    internal class CheckCard : Card
+    {
+        public Check Verdict;
+        public List<Check> Items = new List<Check>();
+        private int RowH { get { return Ui.S(42); } }
+
+        protected override int BodyHeight(int w)
+        {
+            int h = Items.Count * RowH;
+            // The 14 gap under the verdict must match the one PaintBody adds after drawing it.
+            if (Verdict != null) h += Ui.S(14) + Ui.VerdictHeight(w, Verdict.Name, Verdict.Detail);
+            return h;
+        }
+
+        protected override void PaintBody(Graphics g, Rectangle b)
+        {
+            int y = b.Y;
+            if (Verdict != null)
+            {
+                int h = Ui.VerdictHeight(b.Width, Verdict.Name, Verdict.Detail);
+                Ui.Verdict(g, new Rectangle(b.X, y, b.Width, h),
+                           Verdict.Kind, Verdict.Name, Verdict.Detail);
+                y += h + Ui.S(14);
+            }
+            using (Pen sep = new Pen(Ui.Border))
+            foreach (Check c in Items)
+            {
+                Draw.CheckRow(g, new Rectangle(b.X, y, b.Width, RowH), c);
+                // The separator starts 38 in, past the marker column, and sits on the row's last
+                // pixel so it stays inside the row.
+                g.DrawLine(sep, b.X + Ui.S(38), y + RowH - 1, b.Right, y + RowH - 1);
+                y += RowH;
+            }
+        }
+    }
+
+    /// <summary>A key-value card that carries one piece of coloured advice beneath.</summary>
+    internal class AdviceCard : KvCard
+    {
+        public Advice Advice;
+
+        protected override int BodyHeight(int w)
+        {
+            int h = base.BodyHeight(w);
+            if (Advice != null)
+                h += (Rows.Count > 0 ? Ui.S(16) : 0) + Draw.AdviceHeight(w, Advice);
+            return h;
+        }
+
+        protected override void PaintBody(Graphics g, Rectangle b)
+        {
+            // Key-value rows are given only their own height, so the advice below is laid out
+            // outside their rectangle.
+            int kv = base.BodyHeight(b.Width);
+            base.PaintBody(g, new Rectangle(b.X, b.Y, b.Width, kv));
+
+            if (Advice != null)
+            {
+                int y = b.Y + kv + (Rows.Count > 0 ? Ui.S(16) : 0);
+                Draw.Advice(g, new Rectangle(b.X, y, b.Width, Draw.AdviceHeight(b.Width, Advice)),
+                            Advice);
+            }
+        }
+    }
+
+    /// <summary>A single sentence with one button beside it.</summary>
+    internal class ActionCard : Card
+    {
+        public string Text2 = "";
+        public RoundButton Button = new RoundButton();
+        public ActionCard() { Controls.Add(Button); }
+        protected override int BodyHeight(int w)
+        {
+            // The card is never shorter than the 44-pixel button, and the text wraps in the width
+            // the button leaves free. PaintBody uses the same width.
+            return Math.Max(Ui.S(44), Ui.TextH(Text2, Ui.F(15), w - Button.PreferredWidth() - Ui.S(24)));
+        }
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            int bw = Button.PreferredWidth();
+            Rectangle b = Body;
+            // The button is centred vertically on the body, matching the vertically centred text.
+            Button.SetBounds(Width - Pad - bw, b.Y + (b.Height - Ui.S(44)) / 2, bw, Ui.S(44));
+        }
+        protected override void PaintBody(Graphics g, Rectangle b)
+        {
+            int textW = b.Width - Button.PreferredWidth() - Ui.S(24);
+            int h = Ui.TextH(Text2, Ui.F(15), textW);
+            Ui.Draw(g, Text2, Ui.F(15), Ui.Muted,
+                    new Rectangle(b.X, b.Y + (b.Height - h) / 2, textW, h + 2),
+                    TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl
+                    | TextFormatFlags.NoPrefix);
+        }
+    }
+}
