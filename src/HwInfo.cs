@@ -27,7 +27,7 @@ namespace MiveZa
         /// Any failure returns an empty list instead of throwing, so callers simply see no rows.
         /// Each query waits at most 20 seconds.
         /// </summary>
-        static List<System.Management.ManagementBaseObject> Q(string ns, string wql)
+        internal static List<System.Management.ManagementBaseObject> Q(string ns, string wql)
         {
             var list = new List<System.Management.ManagementBaseObject>();
             try

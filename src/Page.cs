@@ -130,7 +130,7 @@ namespace MiveZa
             return Row(y, width, cards, eq);
         }
 
-        protected int RowOrStack(int y, int width, Card[] cards, float[] weights)
+        protected int RowOrStack(int y, int width, Card[] cards, params float[] weights)
         {
             // Below 820 px, each card gets its own full-width row.
             if (width >= Ui.ToPixels(820))

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+
+namespace MiveZa
+{
+    // Live readings, once a second: processor load, memory in use, processor temperature and
+    // one temperature per disk. Read on a worker thread, stored on the UI thread.
+    internal class Sensors
+    {
+        public readonly List<Sensor> All = new List<Sensor>();
+        public event Action Updated;
+
+        MainForm main;
+        volatile bool running;
+        List<DiskInfo> disks = new List<DiskInfo>();
+
+        public void Start(MainForm m)
+        {
+            if (running) return;
+            main = m;
+            running = true;
+            new Thread(Loop) { IsBackground = true }.Start();
+        }
+
+        public void Stop() { running = false; }
+
+        public void SetDisks(List<DiskInfo> d) { disks = d; }
+
+        void Loop()
+        {
+            PerformanceCounter load = null;
+            try { load = new PerformanceCounter("Processor", "% Processor Time", "_Total"); load.NextValue(); } catch { }
+            while (running)
+            {
+                Thread.Sleep(1000);
+                float cpu = float.NaN;
+                try { if (load != null) cpu = load.NextValue(); } catch { }
+                Native.MEMORYSTATUSEX m = Native.Memory();
+                float mem = m.ullTotalPhys > 0 ? (float)((m.ullTotalPhys - m.ullAvailPhys) * 100.0 / m.ullTotalPhys) : float.NaN;
+                float cpuTemp = CpuTemp();
+                List<DiskInfo> ds = disks;
+                float[] diskTemps = new float[ds.Count];
+                for (int i = 0; i < ds.Count; i++)
+                {
+                    int t = HwInfo.DiskTemp(ds[i].Number);
+                    diskTemps[i] = t < 0 ? float.NaN : t;
+                }
+                main.Ui_(() =>
+                {
+                    Push("cpu", Ui.L("Uso del procesador", "Processor load", "Uso do processador"), "%", false, 3, cpu);
+                    Push("mem", Ui.L("Memoria en uso", "Memory in use", "Memória em uso"), "%", false, 0, mem);
+                    Push("cputemp", Ui.L("Temperatura del procesador", "Processor temperature", "Temperatura do processador"), "°C", true, 1, cpuTemp);
+                    for (int i = 0; i < ds.Count; i++) Push("disk" + ds[i].Number, ds[i].Name, "°C", true, 1, diskTemps[i]);
+                    if (Updated != null) Updated();
+                });
+            }
+            if (load != null) load.Dispose();
+        }
+
+        // The hottest ACPI thermal zone; the value comes in tenths of a kelvin.
+        static float CpuTemp()
+        {
+            float max = float.NaN;
+            foreach (var o in HwInfo.Q(@"root\wmi", "SELECT CurrentTemperature FROM MSAcpi_ThermalZoneTemperature"))
+            {
+                try
+                {
+                    float c = (float)(Convert.ToDouble(o["CurrentTemperature"]) / 10 - 273.15);
+                    if (float.IsNaN(max) || c > max) max = c;
+                }
+                catch { }
+            }
+            return max;
+        }
+
+        void Push(string key, string name, string unit, bool temp, int kind, float v)
+        {
+            Sensor s = All.Find(x => x.Key == key);
+            if (s == null) { s = new Sensor { Key = key, Unit = unit, IsTemp = temp, Kind = kind }; All.Add(s); }
+            s.Name = name;
+            s.Push(v);
+        }
+    }
+}
