@@ -226,7 +226,7 @@ namespace MiveZa
             controls.Amount.Enabled = controls.Passes.Enabled = !run;
         }
 
-        public void StartQuick() { StartTest(); }
+        public void StartQuick() { controls.Amount.SelectedIndex = 0; StartTest(); }
 
         void StartTest()
         {

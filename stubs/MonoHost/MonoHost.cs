@@ -1,12 +1,18 @@
-// Stand-in for the Windows host, Mono only. Mono's X11 Windows Forms has no
-// SystemInformation.PowerStatus (it throws NotImplementedException); on Windows it is the
-// power manager's battery state. This launcher fills it from the battery that WMI reports
-// (BatteryStatus and BatteryFullChargedCapacity in root\wmi), then runs the given program:
+// Stand-in for the Windows host, Mono only: runs the given program,
 //   mono MonoHost.exe Program.exe [arguments]
+// with two things Windows gives and Mono lacks:
+// - SystemInformation.PowerStatus, which Mono's X11 Windows Forms does not have (it throws
+//   NotImplementedException), filled from the battery that WMI reports (BatteryStatus and
+//   BatteryFullChargedCapacity in root\wmi);
+// - low-level keyboard hooks called on the thread that installed them: the Windows API
+//   stand-in beside the program (libmivezawin32.so) queues key events, and this posts their
+//   delivery to that thread's message loop.
 using System;
 using System.Linq;
+using System.IO;
 using System.Management;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using HarmonyLib;
 
@@ -17,7 +23,26 @@ static class MonoHost
         Type driver = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIDriver");
         new Harmony("MonoHost").Patch(AccessTools.PropertyGetter(driver, "PowerStatus"),
             prefix: new HarmonyMethod(typeof(MonoHost), nameof(PowerStatus)));
+        string stub = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(args[0])), "libmivezawin32.so");
+        if (File.Exists(stub)) DeliverHooks(stub);
         return AppDomain.CurrentDomain.ExecuteAssembly(args[0], args.Skip(1).ToArray());
+    }
+
+    [DllImport("libdl.so.2")] static extern IntPtr dlopen(string file, int mode);
+    [DllImport("libdl.so.2")] static extern IntPtr dlsym(IntPtr handle, string name);
+    delegate void Post();
+    delegate int Deliver();
+    delegate void SetPost(Post post);
+    static Post post;   // kept alive while native code holds it
+
+    // This thread runs the program's message loop, where its hooks are installed.
+    static void DeliverHooks(string stub)
+    {
+        IntPtr lib = dlopen(stub, 2);   // RTLD_NOW: the same library the program's dllmap loads
+        var deliver = (Deliver)Marshal.GetDelegateForFunctionPointer(dlsym(lib, "mivezawin32_deliver"), typeof(Deliver));
+        var loop = new WindowsFormsSynchronizationContext();
+        post = () => loop.Post(_ => deliver(), null);
+        ((SetPost)Marshal.GetDelegateForFunctionPointer(dlsym(lib, "mivezawin32_set_post"), typeof(SetPost)))(post);
     }
 
     static ManagementBaseObject First(string wql)

@@ -157,13 +157,3 @@ int GetKeyNameTextW(int lParam, WCHAR *buf, int size)
     return n;
 }
 
-/* ---- keyboard hook: not available yet ---- */
-HANDLE SetWindowsHookExA(int id, void *proc, HANDLE module, DWORD thread)
-{
-    errno = ERROR_INVALID_PARAMETER;
-    return NULL;
-}
-
-BOOL UnhookWindowsHookEx(HANDLE hook) { return 1; }
-intptr_t CallNextHookEx(HANDLE hook, int code, intptr_t w, intptr_t l) { return 0; }
-HANDLE GetForegroundWindow(void) { return NULL; }
