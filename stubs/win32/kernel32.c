@@ -47,20 +47,6 @@ BOOL GetFirmwareType(int *type)
     return 1;
 }
 
-/* The Linux disk and hub devices are not reachable by these names: a device is not found. */
-HANDLE CreateFileW(const WCHAR *name, DWORD access, DWORD share, void *security, DWORD creation,
-                   DWORD flags, HANDLE tmpl)
-{
-    errno = ERROR_FILE_NOT_FOUND;
-    return INVALID_HANDLE_VALUE;
-}
-
-BOOL DeviceIoControl(HANDLE h, DWORD code, void *in, DWORD inSize, void *out, DWORD outSize,
-                     DWORD *returned, void *overlapped)
-{
-    return FAIL(ERROR_INVALID_HANDLE);
-}
-
 typedef struct { uint32_t structVersion, tpmVersion, tpmInterfaceType, tpmImpRevision; } TPM_DEVICE_INFO;
 #define TBS_SUCCESS 0u
 #define TBS_E_TPM_NOT_FOUND 0x8028400Fu
