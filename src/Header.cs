@@ -28,7 +28,7 @@ namespace MiveZa
             admin.Text = Ui.L("Ejecutar como administrador", "Run as administrator", "Executar como administrador");
             // Without admin rights Windows hides the disks' SMART data.
             admin.Visible = main.Info != null && !main.Info.Admin;
-            OnResize(System.EventArgs.Empty);
+            PlaceAdmin();
         }
 
         Rectangle LangRect(int i)
@@ -37,9 +37,11 @@ namespace MiveZa
             return new Rectangle(Width - Ui.S(24) - (Ui.LangCodes.Length - i) * (w + Ui.S(6)), (Height - h) / 2, w, h);
         }
 
-        protected override void OnResize(System.EventArgs e)
+        protected override void OnResize(System.EventArgs e) { base.OnResize(e); PlaceAdmin(); }
+
+        // Left of the language switch; its width follows the text.
+        void PlaceAdmin()
         {
-            base.OnResize(e);
             int w = admin.PreferredWidth();
             admin.SetBounds(LangRect(0).X - Ui.S(20) - w, (Height - Ui.S(44)) / 2, w, Ui.S(44));
         }

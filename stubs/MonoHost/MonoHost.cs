@@ -71,9 +71,9 @@ static class MonoHost
             // The levels Windows uses: high above 66 %, low under 33 %, critical under 5 %.
             charge = percent > 0.66f ? BatteryChargeStatus.High : percent < 0.05f ? BatteryChargeStatus.Critical
                 : percent < 0.33f ? BatteryChargeStatus.Low : 0;
-            if ((bool)st["Charging"]) charge |= BatteryChargeStatus.Charging;
-            line = (bool)st["PowerOnline"] ? PowerLineStatus.Online : PowerLineStatus.Offline;
-            if ((bool)st["Discharging"] && rate > 0) remaining = (int)(left / rate * 3600);
+            if (Convert.ToBoolean(st["Charging"])) charge |= BatteryChargeStatus.Charging;
+            line = Convert.ToBoolean(st["PowerOnline"]) ? PowerLineStatus.Online : PowerLineStatus.Offline;
+            if (Convert.ToBoolean(st["Discharging"]) && rate > 0) remaining = (int)(left / rate * 3600);
         }
         __result = (PowerStatus)Activator.CreateInstance(typeof(PowerStatus), BindingFlags.Instance | BindingFlags.NonPublic, null,
             new object[] { charge, -1, percent, remaining, line }, null);
