@@ -63,7 +63,7 @@ namespace MiveZa.Tests
         [Fact]
         public void AStoppedRunEndsShort()
         {
-            RamTester t = Run(64 * RamTester.Chunk, 4, true);
+            RamTester t = Run(16 * RamTester.Chunk, 4, true);
             Assert.False(t.Running);
             Assert.True(t.Done < t.Total || t.Total == 0);
         }
