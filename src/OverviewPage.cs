@@ -81,8 +81,9 @@ namespace MiveZa
             double health = Eval.BatteryHealth(b);
             battery.Value = b == null ? "…" : !b.Present ? Ui.L("Sin batería", "No battery", "Sem bateria")
                 : health >= 0 ? Ui.Num(Math.Min(100, health)) + Ui.L(" % de salud", " % health", " % de saúde") : "—";
-            battery.Sub = b != null && b.Present ? Eval.BatteryVerdict(b).Name : "";
-            battery.Tint = b != null && b.Present ? Ui.Kind(Eval.BatteryVerdict(b).Kind)[3] : Ui.Accent;
+            Check bv = b != null && b.Present ? Eval.BatteryVerdict(b) : null;
+            battery.Sub = bv == null ? "" : bv.Name;
+            battery.Tint = bv == null ? Ui.Accent : Ui.Kind(bv.Kind)[3];
 
             Check w11 = Eval.Win11Verdict(i, Eval.Win11(i));
             windows.Label = "Windows";
