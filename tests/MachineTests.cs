@@ -86,9 +86,27 @@ DischargeRate: sint32 = 9800
 CurrentTemperature: uint32 = 3332
 ";
 
+        const string Disks = @"
+[PhysicalDrive0]
+Temperature = 41
+CriticalWarning = 0
+AvailableSpare = 100
+AvailableSpareThreshold = 10
+PercentageUsed = 7
+DataUnitsRead = 3000000
+DataUnitsWritten = 2000000
+PowerCycles = 900
+PowerOnHours = 2500
+UnsafeShutdowns = 12
+MediaErrors = 0
+[PhysicalDrive1]
+Temperature = 47
+";
+
         void Host(int diskHealth, int full)
         {
             File.WriteAllText(Path.Combine(dir, "wmi.txt"), Wmi.Replace("HEALTH", diskHealth.ToString()));
+            File.WriteAllText(Path.Combine(dir, "disks.txt"), Disks);
             File.WriteAllText(Path.Combine(dir, "battery-report.xml"),
                 "<BatteryReport xmlns='http://schemas.microsoft.com/battery/2012'><Batteries><Battery>" +
                 "<Manufacturer>ACME</Manufacturer><Chemistry>LION</Chemistry><DesignCapacity>50000</DesignCapacity>" +
@@ -151,6 +169,18 @@ CurrentTemperature: uint32 = 3332
         }
 
         [Fact]
+        public void NvmeRowsComeFromItsHealthLog()
+        {
+            Host(0, 45000);
+            DiskInfo d = HwInfo.Collect().Disks[0];
+            Assert.True(d.Smart);
+            Assert.Equal(new long[] { 41, 0, 100, 10, 7, 900, 2500, 12, 0 },
+                new long[] { d.Temp, d.CriticalWarning, d.Spare, d.SpareThreshold, d.Used, d.PowerCycles, d.Hours, d.Unsafe, d.MediaErrors });
+            Assert.Equal(1.536, d.TbRead, 3);
+            Assert.Equal(1.024, d.TbWritten, 3);
+        }
+
+        [Fact]
         public void AWornBatteryIsHeavyWear()
         {
             Host(0, 25000);
@@ -162,22 +192,17 @@ CurrentTemperature: uint32 = 3332
         }
 
         [Fact]
-        public void MonitorReadsTheThermalZone()
+        public void MonitorReadsTheThermalZoneAndEachDisk()
         {
             Host(0, 45000);
             using (var f = new MainForm())
             {
                 f.Show();
                 DateTime end = DateTime.Now.AddSeconds(10);
-                Sensor t = null;
-                while (t == null && DateTime.Now < end)
-                {
-                    Application.DoEvents();
-                    t = f.Sensors.All.FirstOrDefault(x => x.IsTemp && !float.IsNaN(x.Value));
-                }
-                Assert.NotNull(t);
-                Assert.Equal(60, t.Value, 1);
-                Assert.Contains(f.Sensors.All, x => x.Key == "cpu");
+                Func<Sensor[]> read = () => f.Sensors.All.Where(x => x.IsTemp && !float.IsNaN(x.Value)).ToArray();
+                while (read().Length < 3 && DateTime.Now < end) Application.DoEvents();
+                Assert.Equal(new[] { "Processor temperature 60", "Fast SSD 41", "Old HDD 47" },
+                    read().Select(x => x.Name + " " + Math.Round(x.Value)));
             }
         }
     }

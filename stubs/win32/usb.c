@@ -2,7 +2,7 @@
    hub IOCTLs MiveZa calls (node information, connection information, string descriptors,
    connector properties, USB 3 speed), answered from the Linux USB tree in sysfs: hubs, their
    ports, speed, connect_type and the product strings of the devices attached. The tree's root
-   is MIVEZA_USB_SYSFS, or else /sys/bus/usb/devices. Any other device (a disk) is not found.
+   is MIVEZA_USB_SYSFS, or else /sys/bus/usb/devices. A disk goes to disk.c.
    Loaded by Mono in place of setupapi.dll and kernel32.dll (see MiveZa.exe.config). */
 #include <dirent.h>
 #include <stdio.h>
@@ -158,8 +158,7 @@ HANDLE CreateFileW(const WCHAR *name, DWORD access, DWORD share, void *security,
             }
         }
     }
-    errno = ERROR_FILE_NOT_FOUND;
-    return INVALID_HANDLE_VALUE;
+    return disk_open(path);
 }
 
 /* A UTF-8 sysfs string as a USB string descriptor (UTF-16LE after a 2-byte header). */
@@ -182,7 +181,7 @@ BOOL DeviceIoControl(HANDLE h, DWORD code, uint8_t *in, DWORD inSize, uint8_t *o
                      DWORD *returned, void *overlapped)
 {
     uintptr_t i = (uintptr_t)h - HUB_HANDLE;
-    if ((uintptr_t)h < HUB_HANDLE || i >= (uintptr_t)opened_count) return FAIL(ERROR_INVALID_HANDLE);
+    if ((uintptr_t)h < HUB_HANDLE || i >= (uintptr_t)opened_count) return disk_ioctl(h, code, in, inSize, out, outSize, returned);
     const char *hub = opened[i];
     int ports = (int)num(hub, "maxchild", 10), port = inSize >= 4 ? *(int32_t *)in : 0;
     char dev[96], buf[256];

@@ -22,4 +22,8 @@ typedef void *HANDLE;
 
 /* US layout, shared by MapVirtualKey, GetKeyNameText and the keyboard hook. */
 DWORD us_scan_to_vk(DWORD scan, int extended, int sided);
+
+/* Physical disks from the host folder (disk.c), for CreateFileW and DeviceIoControl. */
+HANDLE disk_open(const char *path);
+BOOL disk_ioctl(HANDLE h, DWORD code, const uint8_t *in, DWORD inSize, uint8_t *out, DWORD outSize, DWORD *returned);
 #endif
