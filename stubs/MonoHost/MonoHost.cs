@@ -6,8 +6,12 @@
 //   BatteryFullChargedCapacity in root\wmi);
 // - low-level keyboard hooks called on the thread that installed them: the Windows API
 //   stand-in beside the program (libmivezawin32.so) queues key events, and this posts their
-//   delivery to that thread's message loop.
+//   delivery to that thread's message loop;
+// - the shell's start of a file: the program's own path (here this host's) starts the program
+//   again through this host, with the same rights, as there is no elevation off Windows; a
+//   document or a web address goes to the desktop's opener, xdg-open.
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.IO;
 using System.Management;
@@ -18,12 +22,17 @@ using HarmonyLib;
 
 static class MonoHost
 {
+    static string program;
+
     static int Main(string[] args)
     {
+        program = Path.GetFullPath(args[0]);
         Type driver = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIDriver");
         new Harmony("MonoHost").Patch(AccessTools.PropertyGetter(driver, "PowerStatus"),
             prefix: new HarmonyMethod(typeof(MonoHost), nameof(PowerStatus)));
-        string stub = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(args[0])), "libmivezawin32.so");
+        new Harmony("MonoHost").Patch(AccessTools.Method(typeof(Process), "Start", Type.EmptyTypes),
+            prefix: new HarmonyMethod(typeof(MonoHost), nameof(ShellStart)));
+        string stub = Path.Combine(Path.GetDirectoryName(program), "libmivezawin32.so");
         if (File.Exists(stub)) DeliverHooks(stub);
         return AppDomain.CurrentDomain.ExecuteAssembly(args[0], args.Skip(1).ToArray());
     }
@@ -43,6 +52,14 @@ static class MonoHost
         var loop = new WindowsFormsSynchronizationContext();
         post = () => loop.Post(_ => deliver(), null);
         ((SetPost)Marshal.GetDelegateForFunctionPointer(dlsym(lib, "mivezawin32_set_post"), typeof(SetPost)))(post);
+    }
+
+    static void ShellStart(Process __instance)
+    {
+        ProcessStartInfo s = __instance.StartInfo;
+        if (!s.UseShellExecute) return;
+        if (s.FileName == Application.ExecutablePath) s.Arguments = "\"" + program + "\" " + s.Arguments;
+        else { s.Arguments = "\"" + s.FileName + "\""; s.FileName = "xdg-open"; s.UseShellExecute = false; }
     }
 
     static ManagementBaseObject First(string wql)
