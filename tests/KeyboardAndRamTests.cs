@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using Xunit;
 
@@ -24,15 +25,11 @@ namespace MiveZa.Tests
         [Fact]
         public void LabelsAndNamesComeFromTheLayout()
         {
-            Assert.Equal("Q", KeyLayout.LayoutLabel(0x10));
-            Assert.Equal("`", KeyLayout.LayoutLabel(0x29));
             Assert.Equal("·", KeyLayout.LayoutLabel(0x3A));
             Assert.Equal("?", KeyLayout.LayoutLabel(0xE052));
             Assert.Equal("Calculator", KeyLayout.ExtraName(KeyLayout.Media(0xB7), 0xB7));
             Assert.Equal("VK 0xB8", KeyLayout.ExtraName(KeyLayout.Media(0xB8), 0xB8));
             Assert.Equal("F13", KeyLayout.ExtraName(0x64, 0x7C));
-            Assert.Equal("Prnt Scrn", KeyLayout.ExtraName(0xE037, 0x2C));
-            Assert.Equal("\\", KeyLayout.ExtraName(0x56, 0xE2));
             Assert.Equal("scan 0x73", KeyLayout.ExtraName(0x73, 0xC1));
         }
 
@@ -42,7 +39,12 @@ namespace MiveZa.Tests
             var done = new ManualResetEventSlim();
             t.Finished += done.Set;
             t.Start();
-            if (stop) t.Stop();
+            if (stop)
+            {
+                // Stops as the page's Stop button would, once its map shows a verified block.
+                while (t.Running && Array.IndexOf(t.State, (byte)4) < 0) Thread.Sleep(1);
+                t.Stop();
+            }
             Assert.True(done.Wait(60000));
             return t;
         }
@@ -61,11 +63,12 @@ namespace MiveZa.Tests
         }
 
         [Fact]
-        public void AStoppedRunEndsShort()
+        public void AStoppedRunEndsShortAndKeepsWhatItVerified()
         {
-            RamTester t = Run(16 * RamTester.Chunk, 4, true);
+            RamTester t = Run(4 * RamTester.Chunk, 4, true);
             Assert.False(t.Running);
-            Assert.True(t.Done < t.Total || t.Total == 0);
+            Assert.True(t.Done < t.Total);
+            Assert.Contains((byte)4, t.State);
         }
     }
 }

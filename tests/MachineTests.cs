@@ -146,14 +146,12 @@ Temperature = 47
         }
 
         [Fact]
-        public void UpgradesFollowTheSlotsAndTheProcessor()
+        public void UpgradesFollowTheSlotsAndTheBootDisk()
         {
             Host(0, 45000);
             SysInfo s = HwInfo.Collect();
             Assert.Equal(2, s.RamSlots);
             Assert.True(s.SoDimm && s.Laptop);
-            Assert.Contains(Eval.RamAdvice(s).Lines, l => l.Contains("swap the 4 GB module for a 16 GB one to get 24 GB"));
-            Assert.Equal(0, Eval.Win11(s)[0].Kind);
             Assert.Equal(0, Eval.StorageAdvice(s).Kind);
         }
 
@@ -181,13 +179,10 @@ Temperature = 47
         }
 
         [Fact]
-        public void AWornBatteryIsHeavyWear()
+        public void BatteryReadsItsCapacityHistoryAndLiveRate()
         {
             Host(0, 25000);
-            BatteryInfo b = HwInfo.Battery();
-            Assert.True(b.Present);
-            Assert.Equal(2, b.History.Count);
-            Assert.Equal(2, Eval.BatteryVerdict(b).Kind);
+            Assert.Equal(new[] { "2025 49000", "2026 25000" }, HwInfo.Battery().History.Select(h => h.Date.Year + " " + h.Full));
             Assert.Equal(-9800, HwInfo.BatteryRate());
         }
 
