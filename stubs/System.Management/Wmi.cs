@@ -7,7 +7,7 @@
 // lines set its properties. Types: string (the default), bool, char16, sint8..sint64,
 // uint8..uint64, real32, real64, datetime (a CIM datetime string), ref (an object path such as
 // Class.Key="value", for association classes), and arrays "type[]" of comma-separated items.
-// Integers may be written in hex (0x...). A property not written is null.
+// A property not written is null.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -135,9 +135,7 @@ namespace System.Management
 
         static object Value(string type, string text)
         {
-            object v = text;
-            if (text.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) v = Convert.ToUInt64(text.Substring(2), 16);
-            return Convert.ChangeType(v, Types[type], CultureInfo.InvariantCulture);
+            return Convert.ChangeType(text, Types[type], CultureInfo.InvariantCulture);
         }
     }
 
@@ -186,11 +184,11 @@ namespace System.Management
             return all.Where(o => Is(o.ClassName, s.Groups[2].Value) && where.All(c => c(o))).Select(o => o.Select(names)).ToList();
         }
 
-        // Conditions joined by AND: Prop = literal, Prop <> literal, Prop IS [NOT] NULL.
+        // Conditions joined by AND: Prop = literal, Prop IS NOT NULL.
         static List<Func<ManagementBaseObject, bool>> Conditions(string text)
         {
             var list = new List<Func<ManagementBaseObject, bool>>();
-            var cond = new Regex(@"\G\s*(?:(\w+)\s+IS\s+(NOT\s+)?NULL|(\w+)\s*(=|<>|!=)\s*" + Literal + @")\s*(AND\s|$)", Ci);
+            var cond = new Regex(@"\G\s*(?:(\w+)\s+IS\s+NOT\s+NULL|(\w+)\s*=\s*" + Literal + @")\s*(AND\s|$)", Ci);
             for (int pos = 0; pos < text.Length;)
             {
                 Match m = cond.Match(text, pos);
@@ -199,14 +197,12 @@ namespace System.Management
                 if (m.Groups[1].Success)
                 {
                     string prop = m.Groups[1].Value;
-                    bool not = m.Groups[2].Success;
-                    list.Add(o => { object v; o.Properties.TryGetValue(prop, out v); return (v != null) == not; });
+                    list.Add(o => { object v; o.Properties.TryGetValue(prop, out v); return v != null; });
                 }
                 else
                 {
-                    string prop = m.Groups[3].Value, value = Text(m, 5);
-                    bool eq = m.Groups[4].Value == "=";
-                    list.Add(o => Equal(o, prop, value) == eq);
+                    string prop = m.Groups[2].Value, value = Text(m, 3);
+                    list.Add(o => Equal(o, prop, value));
                 }
             }
             return list;

@@ -20,8 +20,6 @@
 #define WM_SYSKEYDOWN 0x104
 #define WM_SYSKEYUP 0x105
 #define LLKHF_EXTENDED 0x01
-#define LLKHF_ALTDOWN 0x20
-#define LLKHF_UP 0x80
 
 typedef struct { DWORD vkCode, scanCode, flags, time; uintptr_t dwExtraInfo; } KBDLLHOOKSTRUCT;
 typedef intptr_t (*HOOKPROC)(int code, uintptr_t wParam, intptr_t lParam);
@@ -97,10 +95,7 @@ static void on_record(XPointer closure, XRecordInterceptData *data)
             if (is_alt && down) alt_held = 1;
             /* While Alt is held Windows sends the SYS key messages. */
             DWORD msg = alt_held ? (down ? WM_SYSKEYDOWN : WM_SYSKEYUP) : (down ? WM_KEYDOWN : WM_KEYUP);
-            if (alt_held) s.flags |= LLKHF_ALTDOWN;
-            if (!down) s.flags |= LLKHF_UP;
             if (is_alt && !down) alt_held = 0;
-            s.time = e->u.keyButtonPointer.time;
             pthread_mutex_lock(&queue_lock);
             if (queue_len < (int)(sizeof queue / sizeof queue[0])) { queue[queue_len].s = s; queue[queue_len].msg = msg; queue_len++; }
             pthread_mutex_unlock(&queue_lock);

@@ -31,12 +31,6 @@ BOOL GlobalMemoryStatusEx(MEMORYSTATUSEX *m)
     if (m->dwLength != sizeof *m) return FAIL(ERROR_INVALID_PARAMETER);
     m->ullTotalPhys = meminfo("MemTotal");
     m->ullAvailPhys = meminfo("MemAvailable");
-    m->ullTotalPageFile = m->ullTotalPhys + meminfo("SwapTotal");
-    m->ullAvailPageFile = m->ullAvailPhys + meminfo("SwapFree");
-    /* The user half of a 47-bit address space, as 64-bit Windows gives it. */
-    m->ullTotalVirtual = m->ullAvailVirtual = 0x7FFFFFFE0000ULL;
-    m->ullAvailExtendedVirtual = 0;
-    m->dwMemoryLoad = m->ullTotalPhys ? (DWORD)((m->ullTotalPhys - m->ullAvailPhys) * 100 / m->ullTotalPhys) : 0;
     return 1;
 }
 
@@ -130,12 +124,5 @@ BOOL SetProcessWorkingSetSize(HANDLE process, size_t min, size_t max)
 
 HANDLE GetCurrentProcess(void) { return (HANDLE)(intptr_t)-1; }
 
-/* Linux has no per-thread sleep request to hand on: the state is kept and the previous one
-   returned, as Windows does. */
-static DWORD execution_state = 0x80000000u;   /* ES_CONTINUOUS */
-DWORD SetThreadExecutionState(DWORD flags)
-{
-    DWORD old = execution_state;
-    execution_state = flags;
-    return old;
-}
+/* Linux has no per-thread sleep request to hand on: accepted, with a non-zero answer for success. */
+DWORD SetThreadExecutionState(DWORD flags) { return 0x80000000u; }   /* ES_CONTINUOUS */

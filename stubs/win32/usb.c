@@ -1,5 +1,5 @@
 /* Stand-in for Windows: the setupapi device-interface calls for USB hubs, CreateFile and the
-   hub IOCTLs MiveZa calls (node information, connection information, string descriptors,
+   hub IOCTLs MiveZa calls (node information, connection information, the product string,
    connector properties, USB 3 speed), answered from the Linux USB tree in sysfs: hubs, their
    ports, speed, connect_type and the product strings of the devices attached. The tree's root
    is MIVEZA_USB_SYSFS, or else /sys/bus/usb/devices. A disk goes to disk.c.
@@ -108,8 +108,6 @@ BOOL SetupDiEnumDeviceInterfaces(DEVICE_SET *set, void *devInfo, const uint8_t *
 {
     if (data->cbSize != sizeof *data) return FAIL(ERROR_INVALID_PARAMETER);
     if ((int)index >= set->count) return FAIL(ERROR_NO_MORE_ITEMS);
-    memcpy(data->guid, hub_guid, 16);
-    data->flags = 1;   /* SPINT_ACTIVE */
     data->reserved = index + 1;
     return 1;
 }
@@ -188,7 +186,7 @@ BOOL DeviceIoControl(HANDLE h, DWORD code, uint8_t *in, DWORD inSize, uint8_t *o
     if (code == IOCTL_USB_GET_NODE_INFORMATION) {
         if (outSize < 76) return FAIL(ERROR_INSUFFICIENT_BUFFER);
         memset(out, 0, 76);
-        out[4] = 9; out[5] = 0x29; out[6] = (uint8_t)ports;   /* UsbHub, then the hub descriptor */
+        out[6] = (uint8_t)ports;   /* UsbHub, then the hub descriptor's bNumberOfPorts */
         *returned = 76;
         return 1;
     }
@@ -202,35 +200,21 @@ BOOL DeviceIoControl(HANDLE h, DWORD code, uint8_t *in, DWORD inSize, uint8_t *o
         *(int32_t *)out = port;
         if (on) {
             uint8_t *d = out + 4;   /* USB_DEVICE_DESCRIPTOR */
-            d[0] = 18; d[1] = 1;
-            double v = atof(attr(dev, "version", buf, sizeof buf));
-            *(uint16_t *)(d + 2) = (uint16_t)((int)v << 8 | (int)(v * 100 + 0.5) % 100);
-            d[4] = (uint8_t)num(dev, "bDeviceClass", 16);
             *(uint16_t *)(d + 8) = (uint16_t)num(dev, "idVendor", 16);
             *(uint16_t *)(d + 10) = (uint16_t)num(dev, "idProduct", 16);
-            *(uint16_t *)(d + 12) = (uint16_t)num(dev, "bcdDevice", 16);
-            d[14] = attr(dev, "manufacturer", buf, sizeof buf)[0] ? 1 : 0;
-            d[15] = attr(dev, "product", buf, sizeof buf)[0] ? 2 : 0;
-            d[16] = attr(dev, "serial", buf, sizeof buf)[0] ? 3 : 0;
-            d[17] = (uint8_t)num(dev, "bNumConfigurations", 10);
-            out[22] = (uint8_t)num(dev, "bConfigurationValue", 10);
+            d[15] = attr(dev, "product", buf, sizeof buf)[0] ? 2 : 0;   /* iProduct */
             out[23] = (uint8_t)speed(dev);
-            out[24] = is_hub(dev);
-            *(uint16_t *)(out + 25) = (uint16_t)num(dev, "devnum", 10);
             out[31] = 1;   /* DeviceConnected */
         }
         *returned = 35;
         return 1;
     case IOCTL_USB_GET_DESCRIPTOR_FROM_NODE_CONNECTION: {
-        static const char *names[] = { NULL, "manufacturer", "product", "serial" };
         int type = in[7], index = in[6], want = *(uint16_t *)(in + 10);
-        if (!on || type != 3 || outSize < 12) return FAIL(ERROR_INVALID_PARAMETER);
-        int room = (int)outSize - 12 < want ? (int)outSize - 12 : want, n;
+        const char *product = attr(dev, "product", buf, sizeof buf);
+        if (!on || type != 3 || index != 2 || !product[0] || outSize < 12) return FAIL(ERROR_INVALID_PARAMETER);
+        int room = (int)outSize - 12 < want ? (int)outSize - 12 : want;
         memmove(out, in, 12);
-        if (index == 0) { out[12] = 4; out[13] = 3; out[14] = 0x09; out[15] = 0x04; n = 4; }   /* English (US) */
-        else if (index <= 3 && attr(dev, names[index], buf, sizeof buf)[0]) n = string_descriptor(attr(dev, names[index], buf, sizeof buf), out + 12, room);
-        else return FAIL(ERROR_INVALID_PARAMETER);
-        *returned = 12 + n;
+        *returned = 12 + string_descriptor(product, out + 12, room);
         return 1;
     }
     case IOCTL_USB_GET_PORT_CONNECTOR_PROPERTIES: {
@@ -249,9 +233,8 @@ BOOL DeviceIoControl(HANDLE h, DWORD code, uint8_t *in, DWORD inSize, uint8_t *o
     }
     case IOCTL_USB_GET_NODE_CONNECTION_INFORMATION_EX_V2: {
         if (inSize < 16 || outSize < 16 || *(uint32_t *)(in + 4) != 16) return FAIL(ERROR_INVALID_PARAMETER);
-        double mbit = atof(attr(dev, "speed", buf, sizeof buf)), hubMbit = atof(attr(hub, "speed", buf, sizeof buf));
+        double mbit = atof(attr(dev, "speed", buf, sizeof buf));
         memmove(out, in, 8);
-        *(uint32_t *)(out + 8) = 1 | 2 | (hubMbit >= 5000 ? 4 : 0);   /* USB 1.1, 2.0, 3 */
         *(uint32_t *)(out + 12) = on ? (mbit >= 5000 ? 1 | 2 : 0) | (mbit >= 10000 ? 4 | 8 : 0) : 0;
         *returned = 16;
         return 1;

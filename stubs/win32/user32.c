@@ -32,11 +32,9 @@ BOOL EnumDisplaySettingsW(const WCHAR *device, int mode, DEVMODEW *dm)
     if (c) { rate = XRRConfigCurrentRate(c); XRRFreeScreenConfigInfo(c); }
     int ok = rate > 0;
     if (ok) {
-        dm->dmBitsPerPel = DefaultDepth(d, s);
         dm->dmPelsWidth = DisplayWidth(d, s);
         dm->dmPelsHeight = DisplayHeight(d, s);
         dm->dmDisplayFrequency = rate;
-        dm->dmFields = 0x40000 | 0x80000 | 0x100000 | 0x400000;
     }
     XCloseDisplay(d);
     return ok ? 1 : FAIL(ERROR_INVALID_PARAMETER);
@@ -94,18 +92,14 @@ static DWORD vk_char(DWORD vk)
     return 0;
 }
 
-/* MAPVK_VK_TO_VSC 0, MAPVK_VSC_TO_VK 1, MAPVK_VK_TO_CHAR 2, MAPVK_VSC_TO_VK_EX 3. */
+/* MAPVK_VK_TO_CHAR 2 and MAPVK_VSC_TO_VK_EX 3, the types MiveZa asks for. */
 DWORD MapVirtualKeyA(DWORD code, DWORD type)
 {
     switch (type) {
-    case 0:
-        for (DWORD s = 1; s < sizeof base_vk; s++)
-            if (us_scan_to_vk(s, 0, 0) == code || us_scan_to_vk(s, 0, 1) == code) return s;
-        return 0;
-    case 1: case 3:
-        return us_scan_to_vk(code & 0xFF, (code & 0xFF00) == 0xE000, type == 3);
     case 2:
         return vk_char(code);
+    case 3:
+        return us_scan_to_vk(code, 0, 1);
     }
     return 0;
 }
