@@ -104,8 +104,9 @@ namespace MiveZa
 
             string icon = c.Kind == Ui.OK ? "\uE73E" : c.Kind == Ui.Alert ? "\uE711"
                         : c.Kind == Ui.Warn ? "!" : "\uE946";
-            Ui.Glyph(g, icon, 11, col[3], dot);
-            if (c.Kind == Ui.Warn)
+            // Warn rows get their "!" in bold text alone, not also as a glyph.
+            if (c.Kind != Ui.Warn) Ui.Glyph(g, icon, 11, col[3], dot);
+            else
                 Ui.Draw(g, "!", Ui.Bold(15), col[3], dot,
                         TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter
                         | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);

@@ -173,9 +173,9 @@ namespace MiveZa {
             KeyboardResult r = new KeyboardResult();
             r.Tested = stats.Tested; r.Total = stats.Total; r.MaxRollover = maxDown; r.Extra = kb.Extras.Count;
             foreach (var k in counted) if (!kb.Tested.Contains(k.Id)) r.Missing.Add(KeyName(k));
-            // Nothing goes to the report until at least one key has been pressed, so an untried
-            // page leaves no keyboard result.
-            if (Main != null && stats.Tested > 0) Main.KeyResult = r;
+            // With no key tested (untried, or cleared by Reset) the report carries no keyboard
+            // result.
+            if (Main != null) Main.KeyResult = stats.Tested > 0 ? r : null;
         }
 
         public override void Rebuild() {
