@@ -103,10 +103,9 @@ namespace MiveZa
             g.SmoothingMode = SmoothingMode.None;
 
             string icon = c.Kind == Ui.OK ? "\uE73E" : c.Kind == Ui.Alert ? "\uE711"
-                        : c.Kind == Ui.Warn ? "!" : "\uE946";
-            // Warn rows get their "!" in bold text alone, not also as a glyph.
-            if (c.Kind != Ui.Warn) Ui.Glyph(g, icon, 11, col[3], dot);
-            else
+                        : c.Kind == Ui.Warn ? "" : "\uE946";   // Warn: the bold "!" below alone
+            Ui.Glyph(g, icon, 11, col[3], dot);
+            if (c.Kind == Ui.Warn)
                 Ui.Draw(g, "!", Ui.Bold(15), col[3], dot,
                         TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter
                         | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
