@@ -231,37 +231,4 @@ namespace MiveZa
             return sb.ToString();
         }
     }
-    internal class Sensor
-    {
-        public string Key;
-        public string Name;
-        public string Unit;
-        public bool IsTemp;
-        public int Kind;
-        public float Value = float.NaN, Max = float.NaN;
-        /// <summary>
-        /// Fixed window of the last 90 readings; the newest value is always at the last index and
-        /// the oldest at index 0. Count tells how many slots at the end hold real readings until
-        /// the window fills, after which it stays at 90.
-        /// </summary>
-        public readonly float[] Hist = new float[90];
-        public int Count;
-        /// <summary>
-        /// Value takes v even when it is NaN, so the current reading can show as missing while Max
-        /// and the history keep older data.
-        /// </summary>
-        public void Push(float v)
-        {
-            Value = v;
-            // Max ignores NaN readings, so a sensor that briefly fails to report keeps its
-            // previous peak; Max stays NaN only until the first real value arrives.
-            if (!float.IsNaN(v) && (float.IsNaN(Max) || v > Max)) Max = v;
-            // Shifts every entry one slot toward the start, dropping the oldest reading, before
-            // the new one is stored at the end. This costs 89 copies per push but keeps the
-            // history in time order for drawing.
-            Array.Copy(Hist, 1, Hist, 0, Hist.Length - 1);
-            Hist[Hist.Length - 1] = v;
-            if (Count < Hist.Length) Count++;
-        }
-    }
 }
