@@ -160,23 +160,23 @@ namespace MiveZa {
             SysInfo s = HwInfo.Collect();
             // The data is collected on the worker thread but assigned on the UI thread, so pages
             // never read it while it is half updated.
-            Ui_(() => {
+            RunOnUiThread(() => {
                 Info = s;
                 Sensors.SetDisks(s.Disks); // temperature per drive: real model, not a generic label
                 NotifyData();
             });
             BatteryInfo b = HwInfo.Battery();
-            Ui_(() => { Battery = b; NotifyData(); });
+            RunOnUiThread(() => { Battery = b; NotifyData(); });
             int act = HwInfo.Activation();
             // Info may still be null if the first post has not run yet, in which case the value is
             // dropped.
-            Ui_(() => { if (Info != null) Info.Activation = act; NotifyData(); });
+            RunOnUiThread(() => { if (Info != null) Info.Activation = act; NotifyData(); });
         }
 
         /// <summary>
         /// Posting can throw while the window is closing; the update is then dropped.
         /// </summary>
-        public void Ui_(MethodInvoker m) { try { if (!IsDisposed) BeginInvoke(m); } catch { } }
+        public void RunOnUiThread(MethodInvoker m) { try { if (!IsDisposed) BeginInvoke(m); } catch { } }
         public void NotifyData() { foreach (var p in pages) p.Rebuild(); if (DataChanged != null) DataChanged(); }
 
         public void Show(int index) {

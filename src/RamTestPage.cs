@@ -241,7 +241,7 @@ namespace MiveZa
             tester.Passes = new[] { 1, 2, 4 }[Math.Max(0, controls.Passes.SelectedIndex)];
             // Finished is raised off the UI thread, so the handler is marshalled back before
             // touching controls.
-            tester.Finished += delegate { Main.Ui_(new MethodInvoker(Finished)); };
+            tester.Finished += delegate { Main.RunOnUiThread(Finished); };
             // The old result is cleared so the progress card shows the live run rather than the
             // last verdict.
             map.T = tester; progress.T = tester; progress.Last = null;

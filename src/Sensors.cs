@@ -47,7 +47,7 @@ namespace MiveZa
                     int t = HwInfo.DiskTemp(ds[i].Number);
                     diskTemps[i] = t < 0 ? float.NaN : t;
                 }
-                main.Ui_(() =>
+                main.RunOnUiThread(() =>
                 {
                     Push("cpu", Ui.L("Uso del procesador", "Processor load", "Uso do processador"), "%", false, 3, cpu);
                     Push("mem", Ui.L("Memoria en uso", "Memory in use", "Memória em uso"), "%", false, 0, mem);
