@@ -204,7 +204,7 @@ namespace MiveZa
     internal class HeroCard : Card
     {
         public RoundButton Export, Copy;
-        public string DeviceName = "", Line = "", Glyph2 = "\uE7F8";
+        public string DeviceName = "", Line = "", Glyph = "\uE7F8";
         public HeroCard()
         {
             Export = new RoundButton { Primary = true, Glyph = "\uE74E" };
@@ -244,7 +244,7 @@ namespace MiveZa
                 g.FillPath(grad, p);
                 g.SmoothingMode = SmoothingMode.None;
             }
-            this.Main_Glyph(g, ic);
+            DrawGlyph(g, ic);
 
             int tx = ic.Right + Ui.S(20);
             // In the wide layout the text stops 16 short of the Copy button. In the narrow layout
@@ -260,9 +260,9 @@ namespace MiveZa
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
         }
 
-        private void Main_Glyph(Graphics g, Rectangle ic)
+        private void DrawGlyph(Graphics g, Rectangle ic)
         {
-            Ui.Glyph(g, Glyph2, 30, Color.White, ic);
+            Ui.Glyph(g, Glyph, 30, Color.White, ic);
         }
     }
 
