@@ -79,12 +79,12 @@ namespace MiveZa {
                 bool down = msg == Native.WM_KEYDOWN || msg == Native.WM_SYSKEYDOWN;
                 bool up = msg == Native.WM_KEYUP || msg == Native.WM_SYSKEYUP;
                 bool text = (s.scanCode & 0x200) != 0;
-                bool ours = (s.flags & 0x10) != 0;        // injected by another program
+                bool injected = (s.flags & 0x10) != 0;    // sent by another program
                 // Events with this scan-code bit are dropped before anything else, counted neither
                 // as a key nor passed on.
                 if (text) return (IntPtr)1;
                 // Events flagged as injected are passed to the next hook and never counted.
-                if (ours) return Native.CallNextHookEx(hook, code, w, l);
+                if (injected) return Native.CallNextHookEx(hook, code, w, l);
                 int id = KeyLayout.IdFrom(s);
                 // Extended shift codes: swallowed without counting them as a key.
                 if (id == 0xE02A || id == 0xE036) return (IntPtr)1;
