@@ -50,7 +50,7 @@ namespace MiveZa
             double rate = secs > 0.5 ? T.Done / secs : 0;
             // Each map cell stands for 64 MB (67108864 bytes), so the tested size is the cell
             // count times that; 32 cells give 2 GB.
-            long memTested = T != null ? T.State.Length * 67108864L : 0;
+            long memTested = T != null ? T.State.Length * RamTester.Chunk : 0;
             // Errors is read with Interlocked because the test thread may be updating the 64-bit
             // counter while the UI paints.
             long errs = T != null ? Interlocked.Read(ref T.Errors) : 0;
@@ -187,7 +187,7 @@ namespace MiveZa
             long reserve = Math.Max(1L << 30, (long)(m.ullTotalPhys * 0.12));
             // Never less than one 64 MB cell, so a nearly full machine still gets a small test
             // rather than zero or a negative size.
-            return Math.Max(67108864L, (long)m.ullAvailPhys - reserve);
+            return Math.Max(RamTester.Chunk, (long)m.ullAvailPhys - reserve);
         }
 
         public override void Rebuild()
@@ -256,7 +256,7 @@ namespace MiveZa
         {
             timer.Stop();
             RamTestResult r = new RamTestResult();
-            r.Bytes = tester.State.Length * 67108864L;
+            r.Bytes = tester.State.Length * RamTester.Chunk;
             r.Passes = tester.Passes;
             r.Errors = tester.Errors;
             r.Seconds = tester.Clock.Elapsed.TotalSeconds;
