@@ -88,13 +88,13 @@ namespace MiveZa {
       // A null battery means the report isn't ready yet, not that there is no battery.
       if (bat == null) {
         loading.Title = Ui.L("Leyendo la batería…", "Reading the battery…", "Lendo a bateria…");
-        loading.Text2 = Ui.L("Windows está generando el informe de batería.",
+        loading.Paragraph = Ui.L("Windows está generando el informe de batería.",
                              "Windows is generating the battery report.", "O Windows está gerando o relatório da bateria.");
         Relayout(); return;
       }
 
       none.Title = Ui.L("Este equipo no tiene batería", "This PC has no battery", "Este computador não tem bateria");
-      none.Text2 = Ui.L("Es normal en PCs de escritorio. Si es un notebook, la batería puede estar desconectada o dañada.",
+      none.Paragraph = Ui.L("Es normal en PCs de escritorio. Si es un notebook, la batería puede estar desconectada o dañada.",
                         "That's normal on desktop PCs. On a laptop, the battery may be disconnected or damaged.",
                         "É normal em PCs de mesa. Se for um notebook, a bateria pode estar desconectada ou danificada.");
       if (!ok) { Relayout(); return; }

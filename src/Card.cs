@@ -159,13 +159,13 @@ namespace MiveZa
     // ---- Text card: a multi-line paragraph, optional verdict ----------------
     internal class TextCard : Card
     {
-        public string Text2 = "";
+        public string Paragraph = "";
         public int VerdictKind = -1;
         public string VerdictTitle = "";
 
         protected override int BodyHeight(int w)
         {
-            int h = Ui.TextH(Text2, Ui.RegularFont(15), w);
+            int h = Ui.TextH(Paragraph, Ui.RegularFont(15), w);
             // The 14 px gap is added only when there is paragraph text, so a verdict-only card has
             // no leading gap. The verdict never has detail text.
             if (VerdictKind >= 0) h += (h > 0 ? Ui.ToPixels(14) : 0) + Ui.VerdictHeight(w, VerdictTitle, "");
@@ -174,9 +174,9 @@ namespace MiveZa
 
         protected override void PaintBody(Graphics g, Rectangle b)
         {
-            int h = Ui.TextH(Text2, Ui.RegularFont(15), b.Width);
+            int h = Ui.TextH(Paragraph, Ui.RegularFont(15), b.Width);
             // The paragraph is drawn 4 px taller than its measured height.
-            Ui.Draw(g, Text2, Ui.RegularFont(15), Ui.Muted,
+            Ui.Draw(g, Paragraph, Ui.RegularFont(15), Ui.Muted,
                 new Rectangle(b.X, b.Y, b.Width, h + 4),
                 TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl | TextFormatFlags.NoPrefix);
             if (VerdictKind >= 0)

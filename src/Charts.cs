@@ -373,14 +373,14 @@ namespace MiveZa
     /// <summary>A single sentence with one button beside it.</summary>
     internal class ActionCard : Card
     {
-        public string Text2 = "";
+        public string Paragraph = "";
         public RoundButton Button = new RoundButton();
         public ActionCard() { Controls.Add(Button); }
         protected override int BodyHeight(int w)
         {
             // The card is never shorter than the 44-pixel button, and the text wraps in the width
             // the button leaves free. PaintBody uses the same width.
-            return Math.Max(Ui.S(44), Ui.TextH(Text2, Ui.F(15), w - Button.PreferredWidth() - Ui.S(24)));
+            return Math.Max(Ui.S(44), Ui.TextH(Paragraph, Ui.F(15), w - Button.PreferredWidth() - Ui.S(24)));
         }
         protected override void OnResize(EventArgs e)
         {
@@ -393,8 +393,8 @@ namespace MiveZa
         protected override void PaintBody(Graphics g, Rectangle b)
         {
             int textW = b.Width - Button.PreferredWidth() - Ui.S(24);
-            int h = Ui.TextH(Text2, Ui.F(15), textW);
-            Ui.Draw(g, Text2, Ui.F(15), Ui.Muted,
+            int h = Ui.TextH(Paragraph, Ui.F(15), textW);
+            Ui.Draw(g, Paragraph, Ui.F(15), Ui.Muted,
                     new Rectangle(b.X, b.Y + (b.Height - h) / 2, textW, h + 2),
                     TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl
                     | TextFormatFlags.NoPrefix);

@@ -154,7 +154,7 @@ namespace MiveZa {
             loading.Visible = i == null;
             lector.Visible = i != null;
             lector.Title = Ui.L("¿Pendrive o tarjeta sospechosa?", "Suspicious USB drive or card?", "Pendrive ou cartão suspeito?");
-            lector.Text2 = Ui.L("El Lector de Almacenamientos llena la unidad con datos de prueba y detecta si su capacidad es falsa.",
+            lector.Paragraph = Ui.L("El Lector de Almacenamientos llena la unidad con datos de prueba y detecta si su capacidad es falsa.",
                 "The Storage Checker fills the drive with test data and detects fake capacity.",
                 "O Leitor de Armazenamento preenche a unidade com dados de teste e detecta capacidade falsa.");
             lector.Button.Text = Ui.L("Ver Lector", "Open Checker", "Ver Leitor");

@@ -8,7 +8,7 @@ namespace MiveZa
         public static void Set(TextCard c)
         {
             c.Title = Ui.L("Leyendo el hardware…", "Reading the hardware…", "Lendo o hardware…");
-            c.Text2 = Ui.L("Windows tarda unos segundos en informar los datos del equipo.",
+            c.Paragraph = Ui.L("Windows tarda unos segundos en informar los datos del equipo.",
                 "Windows takes a few seconds to report this PC's data.",
                 "O Windows leva alguns segundos para informar os dados do computador.");
         }

@@ -63,7 +63,7 @@ namespace MiveZa
             }
             waiting.Visible = shown.Count == 0;
             waiting.Title = Ui.L("Esperando los sensores…", "Waiting for the sensors…", "Aguardando os sensores…");
-            waiting.Text2 = Ui.L("Las lecturas llegan una vez por segundo.", "Readings arrive once a second.", "As leituras chegam uma vez por segundo.");
+            waiting.Paragraph = Ui.L("Las lecturas llegan una vez por segundo.", "Readings arrive once a second.", "As leituras chegam uma vez por segundo.");
             Relayout();
         }
 
