@@ -12,7 +12,7 @@ namespace MiveZa {
         public override int Measure(int width) {
             // The height is fixed by the 210-unit ring area plus the verdict box, which is
             // measured on the width without padding.
-            return HeadH + Ui.S(210) + Ui.S(16) + VH(width - Pad * 2) + Ui.S(22);
+            return HeadH + Ui.ToPixels(210) + Ui.ToPixels(16) + VH(width - Pad * 2) + Ui.ToPixels(22);
         }
 
         int VH(int w) {
@@ -25,22 +25,22 @@ namespace MiveZa {
             double h = Eval.BatteryHealth(Bat);
             Check v = Eval.BatteryVerdict(Bat);
 
-            int gd = Ui.S(200);
+            int gd = Ui.ToPixels(200);
             Rectangle ring = new Rectangle(b.X + (b.Width - gd) / 2, b.Y, gd, gd);
             // An unknown health (negative) is drawn as an empty ring.
-            Draw.Ring(g, ring, h < 0 ? 0 : h, Ui.Kind(v.Kind)[3], Ui.S(16));
+            Draw.Ring(g, ring, h < 0 ? 0 : h, Ui.Kind(v.Kind)[3], Ui.ToPixels(16));
             // The value is capped at 100% because the computed health can exceed it; unknown
             // health shows a dash.
             Ui.Draw(g, h >= 0 ? Ui.Num(Math.Min(100, h)) + " %" : "—", Ui.B(40),
-                Ui.Text, new Rectangle(ring.X, ring.Y + gd / 2 - Ui.S(38), gd, Ui.S(52)),
+                Ui.Text, new Rectangle(ring.X, ring.Y + gd / 2 - Ui.ToPixels(38), gd, Ui.ToPixels(52)),
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             Ui.Draw(g, Ui.L("de salud", "health", "de saúde"), Ui.F(15), Ui.Muted,
-                new Rectangle(ring.X, ring.Y + gd / 2 + Ui.S(14), gd, Ui.S(22)),
+                new Rectangle(ring.X, ring.Y + gd / 2 + Ui.ToPixels(14), gd, Ui.ToPixels(22)),
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
 
             // The verdict starts 226 units down: the 200-unit ring plus 26, matching the 210 + 16
             // reserved in Measure.
-            int y = b.Y + Ui.S(226);
+            int y = b.Y + Ui.ToPixels(226);
             Ui.Verdict(g, new Rectangle(b.X, y, b.Width, VH(b.Width)), v.Kind, v.Name, v.Detail);
         }
     }

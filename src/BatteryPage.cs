@@ -8,7 +8,7 @@ namespace MiveZa {
   // salud de la batería: capacidad real vs. de diseño a lo largo del tiempo.
   class BatteryChart : Card {
     public BatteryInfo Bat;
-    protected override int BodyHeight(int w) { return Ui.S(250); }
+    protected override int BodyHeight(int w) { return Ui.ToPixels(250); }
     protected override void PaintBody(Graphics g, Rectangle b) {
       // With no history nothing is drawn; the page also hides this chart when there are fewer than
       // two points.
@@ -24,24 +24,24 @@ namespace MiveZa {
 
       int y = b.Y, x0 = b.X;
       x0 += Legend(g, x0, y, Ui.Accent, Ui.L("Capacidad real", "Actual capacity", "Capacidade real"));
-      Legend(g, x0 + Ui.S(20), y, Ui.Faint, Ui.L("Capacidad de diseño", "Design capacity", "Capacidade de projeto"));
+      Legend(g, x0 + Ui.ToPixels(20), y, Ui.Faint, Ui.L("Capacidad de diseño", "Design capacity", "Capacidade de projeto"));
 
-      Rectangle r = new Rectangle(b.X, b.Y + Ui.S(32), b.Width, b.Height - Ui.S(58));
+      Rectangle r = new Rectangle(b.X, b.Y + Ui.ToPixels(32), b.Width, b.Height - Ui.ToPixels(58));
       Draw.Lines(g, r, new List<float[]> { design, full },
         new List<Color> { Ui.Faint, Ui.Accent }, min, 100f, 4, "%");
       Ui.Draw(g, h[0].Date.ToString("d", Ui.Culture), Ui.F(12.5f), Ui.Faint,
-        new Rectangle(r.X + Ui.S(44), r.Bottom, Ui.S(140), Ui.S(22)),
+        new Rectangle(r.X + Ui.ToPixels(44), r.Bottom, Ui.ToPixels(140), Ui.ToPixels(22)),
         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
       Ui.Draw(g, h[h.Count - 1].Date.ToString("d", Ui.Culture), Ui.F(12.5f), Ui.Faint,
-        new Rectangle(r.Right - Ui.S(140), r.Bottom, Ui.S(140), Ui.S(22)),
+        new Rectangle(r.Right - Ui.ToPixels(140), r.Bottom, Ui.ToPixels(140), Ui.ToPixels(22)),
         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.Right | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
     }
     static int Legend(Graphics g, int x, int y, Color c, string t) {
-      using (SolidBrush br = new SolidBrush(c)) g.FillRectangle(br, x, y + Ui.S(9), Ui.S(14), Ui.S(4));
+      using (SolidBrush br = new SolidBrush(c)) g.FillRectangle(br, x, y + Ui.ToPixels(9), Ui.ToPixels(14), Ui.ToPixels(4));
       int w = Ui.TextW(t, Ui.F(14));
-      Ui.Draw(g, t, Ui.F(14), Ui.Muted, new Rectangle(x + Ui.S(20), y, w + Ui.S(4), Ui.S(22)),
+      Ui.Draw(g, t, Ui.F(14), Ui.Muted, new Rectangle(x + Ui.ToPixels(20), y, w + Ui.ToPixels(4), Ui.ToPixels(22)),
         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-      return Ui.S(20) + w;
+      return Ui.ToPixels(20) + w;
     }
   }
 

@@ -39,49 +39,49 @@ namespace MiveZa
             // This must add up exactly like the drawing code in Advice: 18 above the title, 4
             // under it, 8 before each bullet line and 18 at the bottom. Changing one side without
             // the other clips the note or leaves a gap.
-            int h = Ui.S(18) + Ui.TextH(a.Title, Ui.B(17), w - Ui.S(64)) + Ui.S(4);
+            int h = Ui.ToPixels(18) + Ui.TextH(a.Title, Ui.B(17), w - Ui.ToPixels(64)) + Ui.ToPixels(4);
             foreach (string line in a.Lines)
-                h += Ui.S(8) + Ui.TextH(line, Ui.F(15), w - Ui.S(58));
-            return h + Ui.S(18);
+                h += Ui.ToPixels(8) + Ui.TextH(line, Ui.F(15), w - Ui.ToPixels(58));
+            return h + Ui.ToPixels(18);
         }
 
         /// <summary>A coloured, iconned note with a title and bulleted lines.</summary>
         public static void Advice(Graphics g, Rectangle r, Advice a)
         {
             Color[] c = Ui.Kind(a.Kind);
-            Ui.FillRound(g, r, Ui.S(12), c[0], c[1]);
+            Ui.FillRound(g, r, Ui.ToPixels(12), c[0], c[1]);
             string icon = a.Kind == Ui.OK ? "\uE73E" : a.Kind == Ui.Alert ? "\uE711"
                         : a.Kind == Ui.Warn ? "\uE7BA" : "\uE946";
-            Ui.Glyph(g, icon, 17, c[3], new Rectangle(r.X + Ui.S(16), r.Y + Ui.S(16),
-                                                      Ui.S(22), Ui.S(26)));
+            Ui.Glyph(g, icon, 17, c[3], new Rectangle(r.X + Ui.ToPixels(16), r.Y + Ui.ToPixels(16),
+                                                      Ui.ToPixels(22), Ui.ToPixels(26)));
 
-            int tx = r.X + Ui.S(46), tw = r.Width - Ui.S(64);
+            int tx = r.X + Ui.ToPixels(46), tw = r.Width - Ui.ToPixels(64);
 
             // Measured with the exact call used to draw, so the title never runs
             // into the first bullet.
-            int titleH = Ui.TextH(a.Title, Ui.B(17), r.Width - Ui.S(64));
+            int titleH = Ui.TextH(a.Title, Ui.B(17), r.Width - Ui.ToPixels(64));
             Ui.Draw(g, a.Title, Ui.B(17), c[2],
-                    new Rectangle(tx, r.Y + Ui.S(18), tw, titleH + 2),
+                    new Rectangle(tx, r.Y + Ui.ToPixels(18), tw, titleH + 2),
                     TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl
                     | TextFormatFlags.NoPrefix);
 
             // The first bullet starts under the measured title height, so a title that wraps to
             // two lines pushes every bullet down.
-            int y = r.Y + Ui.S(18) + titleH + Ui.S(4);
+            int y = r.Y + Ui.ToPixels(18) + titleH + Ui.ToPixels(4);
             foreach (string line in a.Lines)
             {
-                y += Ui.S(8);
-                int h = Ui.TextH(line, Ui.F(15), r.Width - Ui.S(58));
+                y += Ui.ToPixels(8);
+                int h = Ui.TextH(line, Ui.F(15), r.Width - Ui.ToPixels(58));
                 using (SolidBrush b = new SolidBrush(c[3]))
                 {
                     g.SmoothingMode = SmoothingMode.AntiAlias;
                     // The bullet dot sits 8 below the line's top so that it lines up with the
                     // first text line, not the middle of a wrapped block.
-                    g.FillEllipse(b, r.X + Ui.S(26), y + Ui.S(8), Ui.S(6), Ui.S(6));
+                    g.FillEllipse(b, r.X + Ui.ToPixels(26), y + Ui.ToPixels(8), Ui.ToPixels(6), Ui.ToPixels(6));
                     g.SmoothingMode = SmoothingMode.None;
                 }
                 Ui.Draw(g, line, Ui.F(15), Ui.Text,
-                        new Rectangle(r.X + Ui.S(46), y, r.Width - Ui.S(58), h + 2),
+                        new Rectangle(r.X + Ui.ToPixels(46), y, r.Width - Ui.ToPixels(58), h + 2),
                         TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl
                         | TextFormatFlags.NoPrefix);
                 // Each line advances by its own wrapped height, which is what AdviceHeight sums
@@ -94,7 +94,7 @@ namespace MiveZa
         public static void CheckRow(Graphics g, Rectangle r, Check c)
         {
             Color[] col = Ui.Kind(c.Kind);
-            int d = Ui.S(26);
+            int d = Ui.ToPixels(26);
             Rectangle dot = new Rectangle(r.X, r.Y + (r.Height - d) / 2, d, d);
 
             g.SmoothingMode = SmoothingMode.AntiAlias;
@@ -112,16 +112,16 @@ namespace MiveZa
 
             // The name gets its measured width plus 12 but never more than half the row, so the
             // right-aligned detail always keeps at least the other half.
-            int nameW = Math.Min(r.Width / 2, Ui.TextW(c.Name, Ui.F(15.5f)) + Ui.S(12));
+            int nameW = Math.Min(r.Width / 2, Ui.TextW(c.Name, Ui.F(15.5f)) + Ui.ToPixels(12));
             Ui.Draw(g, c.Name, Ui.F(15.5f), Ui.Text,
-                    new Rectangle(r.X + d + Ui.S(12), r.Y, nameW, r.Height),
+                    new Rectangle(r.X + d + Ui.ToPixels(12), r.Y, nameW, r.Height),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
 
             // Only alert rows colour their detail red. Every other kind uses the muted colour.
             Ui.Draw(g, c.Detail, Ui.F(14.5f), c.Kind == Ui.Alert ? Ui.RedText : Ui.Muted,
-                    new Rectangle(r.X + d + Ui.S(12) + nameW, r.Y,
-                                  r.Width - d - Ui.S(12) - nameW, r.Height),
+                    new Rectangle(r.X + d + Ui.ToPixels(12) + nameW, r.Y,
+                                  r.Width - d - Ui.ToPixels(12) - nameW, r.Height),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.Right | TextFormatFlags.SingleLine
                     | TextFormatFlags.NoPrefix);
@@ -134,9 +134,9 @@ namespace MiveZa
         {
             using (Font axis = Ui.F(12.5f))
             {
-                int left = Ui.S(56);
-                Rectangle plot = new Rectangle(r.X + left, r.Y + Ui.S(6),
-                                               r.Width - left, r.Height - Ui.S(12));
+                int left = Ui.ToPixels(56);
+                Rectangle plot = new Rectangle(r.X + left, r.Y + Ui.ToPixels(6),
+                                               r.Width - left, r.Height - Ui.ToPixels(12));
 
                 using (Pen grid = new Pen(Ui.Border) { DashStyle = DashStyle.Dash })
                 for (int i = 0; i <= gridLines; i++)
@@ -150,7 +150,7 @@ namespace MiveZa
                     // that gives 0, 25, 50, 75 and 100.
                     float v = min + (max - min) * i / gridLines;
                     Ui.Draw(g, Ui.Num(v, 0) + unit, axis, Ui.Faint,
-                            new Rectangle(r.X, y - Ui.S(10), left - Ui.S(8), Ui.S(20)),
+                            new Rectangle(r.X, y - Ui.ToPixels(10), left - Ui.ToPixels(8), Ui.ToPixels(20)),
                             TextFormatFlags.Right | TextFormatFlags.VerticalCenter
                             | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix
                             | TextFormatFlags.EndEllipsis);
@@ -173,7 +173,7 @@ namespace MiveZa
                             using (SolidBrush b = new SolidBrush(colors[s]))
                                 g.FillEllipse(b, pts[0].X - 2, pts[0].Y - 2, 4, 4);
                         if (pts.Count > 1)
-                            using (Pen line = new Pen(colors[s], Ui.S(2.5f))
+                            using (Pen line = new Pen(colors[s], Ui.ToPixels(2.5f))
                                    { LineJoin = LineJoin.Round })
                                 g.DrawLines(line, pts.ToArray());
                         pts.Clear();
@@ -216,29 +216,29 @@ namespace MiveZa
         {
             // Wide cards put the buttons beside the text in one band. Narrow ones need the taller
             // layout, with the buttons on their own row underneath.
-            return width >= Ui.S(860) ? Ui.S(132) : Ui.S(196);
+            return width >= Ui.ToPixels(860) ? Ui.ToPixels(132) : Ui.ToPixels(196);
         }
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
             int ew = Export.PreferredWidth(), cw = Copy.PreferredWidth();
-            bool wide = Width >= Ui.S(860);
+            bool wide = Width >= Ui.ToPixels(860);
             // This uses the same 860 breakpoint as Measure and PaintBody. All three must change
             // together or the buttons will overlap the text.
-            int by = wide ? (Height - Ui.S(44)) / 2 : Height - Ui.S(68);
-            int bx = wide ? Width - Pad - ew - cw - Ui.S(12) : Pad + Ui.S(90);
-            Copy.SetBounds(bx, by, cw, Ui.S(44));
+            int by = wide ? (Height - Ui.ToPixels(44)) / 2 : Height - Ui.ToPixels(68);
+            int bx = wide ? Width - Pad - ew - cw - Ui.ToPixels(12) : Pad + Ui.ToPixels(90);
+            Copy.SetBounds(bx, by, cw, Ui.ToPixels(44));
             // Export sits to the right of Copy with a 12 gap, so in the wide layout the pair ends
             // Pad from the right edge.
-            Export.SetBounds(bx + cw + Ui.S(12), by, ew, Ui.S(44));
+            Export.SetBounds(bx + cw + Ui.ToPixels(12), by, ew, Ui.ToPixels(44));
         }
         protected override void PaintBody(Graphics g, Rectangle b)
         {
-            int icon = Ui.S(72);
-            Rectangle ic = new Rectangle(Pad, Ui.S(30), icon, icon);
+            int icon = Ui.ToPixels(72);
+            Rectangle ic = new Rectangle(Pad, Ui.ToPixels(30), icon, icon);
             using (LinearGradientBrush grad = new LinearGradientBrush(ic,
                        Color.FromArgb(91, 94, 236), Color.FromArgb(129, 140, 248), 45f))
-            using (GraphicsPath p = Ui.Round(ic, Ui.S(18)))
+            using (GraphicsPath p = Ui.Round(ic, Ui.ToPixels(18)))
             {
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 g.FillPath(grad, p);
@@ -246,16 +246,16 @@ namespace MiveZa
             }
             DrawGlyph(g, ic);
 
-            int tx = ic.Right + Ui.S(20);
+            int tx = ic.Right + Ui.ToPixels(20);
             // In the wide layout the text stops 16 short of the Copy button. In the narrow layout
             // the buttons sit lower down, so the text can run to the padding.
-            int maxW = Width < Ui.S(860) ? Width - Pad : Copy.Left - Ui.S(16);
+            int maxW = Width < Ui.ToPixels(860) ? Width - Pad : Copy.Left - Ui.ToPixels(16);
             Ui.Draw(g, DeviceName, Ui.B(25), Ui.Text,
-                    new Rectangle(tx, Ui.S(30), maxW - tx, Ui.S(38)),
+                    new Rectangle(tx, Ui.ToPixels(30), maxW - tx, Ui.ToPixels(38)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             Ui.Draw(g, Line, Ui.F(15), Ui.Muted,
-                    new Rectangle(tx, Ui.S(70), maxW - tx, Ui.S(28)),
+                    new Rectangle(tx, Ui.ToPixels(70), maxW - tx, Ui.ToPixels(28)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
         }
@@ -273,7 +273,7 @@ namespace MiveZa
         public string Label = "", Value = "", Sub = "";
         public Color Tint = Ui.Accent;
         public TileCard() { Cursor = Cursors.Hand; }
-        public override int Measure(int width) { return Ui.S(128); }
+        public override int Measure(int width) { return Ui.ToPixels(128); }
 
         protected override void OnMouseClick(MouseEventArgs e)
         {
@@ -285,20 +285,20 @@ namespace MiveZa
 
         protected override void PaintBody(Graphics g, Rectangle b)
         {
-            Rectangle ic = new Rectangle(Pad, Ui.S(22), Ui.S(40), Ui.S(40));
-            Ui.FillRound(g, ic, Ui.S(10), Color.FromArgb(28, Tint), Color.Empty);
+            Rectangle ic = new Rectangle(Pad, Ui.ToPixels(22), Ui.ToPixels(40), Ui.ToPixels(40));
+            Ui.FillRound(g, ic, Ui.ToPixels(10), Color.FromArgb(28, Tint), Color.Empty);
             Ui.Glyph(g, Icon ?? "\uE946", 18, Tint, ic);
 
             Ui.Draw(g, Label, Ui.F(14.5f), Ui.Muted,
-                    new Rectangle(ic.Right + Ui.S(12), ic.Y, Width - ic.Right - Ui.S(12) - Pad, ic.Height),
+                    new Rectangle(ic.Right + Ui.ToPixels(12), ic.Y, Width - ic.Right - Ui.ToPixels(12) - Pad, ic.Height),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             Ui.Draw(g, Value, Ui.B(18), Ui.Text,
-                    new Rectangle(Pad, Ui.S(70), Width - Pad * 2, Ui.S(26)),
+                    new Rectangle(Pad, Ui.ToPixels(70), Width - Pad * 2, Ui.ToPixels(26)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             Ui.Draw(g, Sub, Ui.F(13.5f), Ui.Muted,
-                    new Rectangle(Pad, Ui.S(96), Width - Pad * 2, Ui.S(22)),
+                    new Rectangle(Pad, Ui.ToPixels(96), Width - Pad * 2, Ui.ToPixels(22)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
         }
@@ -309,13 +309,13 @@ namespace MiveZa
     {
         public Check Verdict;
         public List<Check> Items = new List<Check>();
-        private int RowH { get { return Ui.S(42); } }
+        private int RowH { get { return Ui.ToPixels(42); } }
 
         protected override int BodyHeight(int w)
         {
             int h = Items.Count * RowH;
             // The 14 gap under the verdict must match the one PaintBody adds after drawing it.
-            if (Verdict != null) h += Ui.S(14) + Ui.VerdictHeight(w, Verdict.Name, Verdict.Detail);
+            if (Verdict != null) h += Ui.ToPixels(14) + Ui.VerdictHeight(w, Verdict.Name, Verdict.Detail);
             return h;
         }
 
@@ -327,7 +327,7 @@ namespace MiveZa
                 int h = Ui.VerdictHeight(b.Width, Verdict.Name, Verdict.Detail);
                 Ui.Verdict(g, new Rectangle(b.X, y, b.Width, h),
                            Verdict.Kind, Verdict.Name, Verdict.Detail);
-                y += h + Ui.S(14);
+                y += h + Ui.ToPixels(14);
             }
             using (Pen sep = new Pen(Ui.Border))
             foreach (Check c in Items)
@@ -335,7 +335,7 @@ namespace MiveZa
                 Draw.CheckRow(g, new Rectangle(b.X, y, b.Width, RowH), c);
                 // The separator starts 38 in, past the marker column, and sits on the row's last
                 // pixel so it stays inside the row.
-                g.DrawLine(sep, b.X + Ui.S(38), y + RowH - 1, b.Right, y + RowH - 1);
+                g.DrawLine(sep, b.X + Ui.ToPixels(38), y + RowH - 1, b.Right, y + RowH - 1);
                 y += RowH;
             }
         }
@@ -350,7 +350,7 @@ namespace MiveZa
         {
             int h = base.BodyHeight(w);
             if (Advice != null)
-                h += (Rows.Count > 0 ? Ui.S(16) : 0) + Draw.AdviceHeight(w, Advice);
+                h += (Rows.Count > 0 ? Ui.ToPixels(16) : 0) + Draw.AdviceHeight(w, Advice);
             return h;
         }
 
@@ -363,7 +363,7 @@ namespace MiveZa
 
             if (Advice != null)
             {
-                int y = b.Y + kv + (Rows.Count > 0 ? Ui.S(16) : 0);
+                int y = b.Y + kv + (Rows.Count > 0 ? Ui.ToPixels(16) : 0);
                 Draw.Advice(g, new Rectangle(b.X, y, b.Width, Draw.AdviceHeight(b.Width, Advice)),
                             Advice);
             }
@@ -380,7 +380,7 @@ namespace MiveZa
         {
             // The card is never shorter than the 44-pixel button, and the text wraps in the width
             // the button leaves free. PaintBody uses the same width.
-            return Math.Max(Ui.S(44), Ui.TextH(Paragraph, Ui.F(15), w - Button.PreferredWidth() - Ui.S(24)));
+            return Math.Max(Ui.ToPixels(44), Ui.TextH(Paragraph, Ui.F(15), w - Button.PreferredWidth() - Ui.ToPixels(24)));
         }
         protected override void OnResize(EventArgs e)
         {
@@ -388,11 +388,11 @@ namespace MiveZa
             int bw = Button.PreferredWidth();
             Rectangle b = Body;
             // The button is centred vertically on the body, matching the vertically centred text.
-            Button.SetBounds(Width - Pad - bw, b.Y + (b.Height - Ui.S(44)) / 2, bw, Ui.S(44));
+            Button.SetBounds(Width - Pad - bw, b.Y + (b.Height - Ui.ToPixels(44)) / 2, bw, Ui.ToPixels(44));
         }
         protected override void PaintBody(Graphics g, Rectangle b)
         {
-            int textW = b.Width - Button.PreferredWidth() - Ui.S(24);
+            int textW = b.Width - Button.PreferredWidth() - Ui.ToPixels(24);
             int h = Ui.TextH(Paragraph, Ui.F(15), textW);
             Ui.Draw(g, Paragraph, Ui.F(15), Ui.Muted,
                     new Rectangle(b.X, b.Y + (b.Height - h) / 2, textW, h + 2),

@@ -45,23 +45,23 @@ namespace MiveZa {
         /// <summary>
         /// One column below 760 units of text width, otherwise two.
         /// </summary>
-        int Cols(int w) { return w < Ui.S(760) ? 1 : 2; }
+        int Cols(int w) { return w < Ui.ToPixels(760) ? 1 : 2; }
 
         protected override int BodyHeight(int w) {
             if (Disk == null) return 0;
-            int gauge = Ui.S(150);
+            int gauge = Ui.ToPixels(150);
             // Text width leaves out the 150-unit ring and its 28-unit gap, the same figures
             // PaintBody uses for tx and tw.
-            int tw = w - gauge - Ui.S(28);
+            int tw = w - gauge - Ui.ToPixels(28);
             int rows = Rows().Count;
             int cols = Cols(tw);
-            int rowH = Ui.S(35);
+            int rowH = Ui.ToPixels(35);
             // Rounded-up division: 11 rows in 2 columns needs 6 lines.
             int lines = (rows + cols - 1) / cols;
             Check v = Eval.DiskVerdict(Disk);
             // The body is as tall as the ring plus gap or the rows, whichever is larger, then the
             // verdict box; the same sum sets vy in PaintBody.
-            return Math.Max(gauge + Ui.S(28), lines * rowH) + Ui.S(16) + Ui.VerdictHeight(w, v.Name, v.Detail);
+            return Math.Max(gauge + Ui.ToPixels(28), lines * rowH) + Ui.ToPixels(16) + Ui.VerdictHeight(w, v.Name, v.Detail);
         }
 
         protected override void PaintBody(Graphics g, Rectangle b) {
@@ -69,11 +69,11 @@ namespace MiveZa {
             DiskInfo d = Disk;
 
             // insignias del encabezado
-            int hx = Pad + Ui.S(40) + Ui.TextW(Title, Ui.B(19)) + Ui.S(14);
-            int hy = Ui.S(25);
-            hx += Ui.Pill(g, Eval.DiskKind(d), hx, hy, Ui.AccentDark, Ui.AccentBg) + Ui.S(6);
-            hx += Ui.Pill(g, Ui.Size(d.Size), hx, hy, Ui.Muted, Ui.Bg) + Ui.S(6);
-            if (d.Letters != "") hx += Ui.Pill(g, d.Letters, hx, hy, Ui.Muted, Ui.Bg) + Ui.S(6);
+            int hx = Pad + Ui.ToPixels(40) + Ui.TextW(Title, Ui.B(19)) + Ui.ToPixels(14);
+            int hy = Ui.ToPixels(25);
+            hx += Ui.Pill(g, Eval.DiskKind(d), hx, hy, Ui.AccentDark, Ui.AccentBg) + Ui.ToPixels(6);
+            hx += Ui.Pill(g, Ui.Size(d.Size), hx, hy, Ui.Muted, Ui.Bg) + Ui.ToPixels(6);
+            if (d.Letters != "") hx += Ui.Pill(g, d.Letters, hx, hy, Ui.Muted, Ui.Bg) + Ui.ToPixels(6);
             // The boot pill is last, so its width is not added to hx.
             if (d.IsBoot) Ui.Pill(g, Ui.L("Windows", "Windows", "Windows"), hx, hy, Ui.GreenText, Ui.GreenBg);
 
@@ -81,30 +81,30 @@ namespace MiveZa {
             int life = Eval.DiskLife(d);
 
             // el anillo con la vida restante
-            int gauge = Ui.S(150);
-            Rectangle ring = new Rectangle(b.X, b.Y + Ui.S(4), gauge, gauge);
+            int gauge = Ui.ToPixels(150);
+            Rectangle ring = new Rectangle(b.X, b.Y + Ui.ToPixels(4), gauge, gauge);
             Color rc = Ui.Kind(v.Kind)[3];
             // With no life figure the ring is full when the verdict kind is 0 and empty otherwise,
             // so it still shows the verdict.
-            Draw.Ring(g, ring, life >= 0 ? life : (v.Kind == 0 ? 100 : 0), rc, Ui.S(13));
+            Draw.Ring(g, ring, life >= 0 ? life : (v.Kind == 0 ? 100 : 0), rc, Ui.ToPixels(13));
             if (life >= 0) {
-                Ui.Draw(g, life + " %", Ui.B(30), Ui.Text, new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.S(30), gauge, Ui.S(40)),
+                Ui.Draw(g, life + " %", Ui.B(30), Ui.Text, new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.ToPixels(30), gauge, Ui.ToPixels(40)),
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-                Ui.Draw(g, Ui.L("vida restante", "life left", "vida restante"), Ui.F(13), Ui.Muted, new Rectangle(ring.X, ring.Y + gauge / 2 + Ui.S(8), gauge, Ui.S(20)),
+                Ui.Draw(g, Ui.L("vida restante", "life left", "vida restante"), Ui.F(13), Ui.Muted, new Rectangle(ring.X, ring.Y + gauge / 2 + Ui.ToPixels(8), gauge, Ui.ToPixels(20)),
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             } else {
-                Ui.Draw(g, v.Name, Ui.B(22), Ui.Kind(v.Kind)[2], new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.S(18), gauge, Ui.S(36)),
+                Ui.Draw(g, v.Name, Ui.B(22), Ui.Kind(v.Kind)[2], new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.ToPixels(18), gauge, Ui.ToPixels(36)),
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             }
 
             // los indicadores, en dos columnas
             List<Kv> rows = Rows();
-            int tx = b.X + gauge + Ui.S(28);
-            int tw = b.Width - gauge - Ui.S(28);
+            int tx = b.X + gauge + Ui.ToPixels(28);
+            int tw = b.Width - gauge - Ui.ToPixels(28);
             int cols = Cols(tw);
             // Columns split the text width after 24-unit gaps between them.
-            int colW = (tw - (cols - 1) * Ui.S(24)) / cols;
-            int rowH = Ui.S(35);
+            int colW = (tw - (cols - 1) * Ui.ToPixels(24)) / cols;
+            int rowH = Ui.ToPixels(35);
             int lines = (rows.Count + cols - 1) / cols;
 
             using (Pen divider = new Pen(Ui.Border))
@@ -113,7 +113,7 @@ namespace MiveZa {
                 // index 6 opens column two.
                 int col = i / lines;
                 int row = i % lines;
-                int x = tx + col * (colW + Ui.S(24));
+                int x = tx + col * (colW + Ui.ToPixels(24));
                 int y = b.Y + row * rowH;
                 Kv k = rows[i];
                 // The label gets the left 60% and the value the right 60%, so they overlap in the
@@ -125,7 +125,7 @@ namespace MiveZa {
                 g.DrawLine(divider, x, y + rowH - 1, x + colW, y + rowH - 1);
             }
 
-            int vy = b.Y + Math.Max(gauge + Ui.S(28), lines * rowH) + Ui.S(16);
+            int vy = b.Y + Math.Max(gauge + Ui.ToPixels(28), lines * rowH) + Ui.ToPixels(16);
             Ui.Verdict(g, new Rectangle(b.X, vy, b.Width, Ui.VerdictHeight(b.Width, v.Name, v.Detail)),
                 v.Kind, Ui.L("Salud: ", "Health: ", "Saúde: ") + v.Name, v.Detail);
         }

@@ -33,8 +33,8 @@ namespace MiveZa
 
         Rectangle LangRect(int i)
         {
-            int w = Ui.S(46), h = Ui.S(36);
-            return new Rectangle(Width - Ui.S(24) - (Ui.LangCodes.Length - i) * (w + Ui.S(6)), (Height - h) / 2, w, h);
+            int w = Ui.ToPixels(46), h = Ui.ToPixels(36);
+            return new Rectangle(Width - Ui.ToPixels(24) - (Ui.LangCodes.Length - i) * (w + Ui.ToPixels(6)), (Height - h) / 2, w, h);
         }
 
         protected override void OnResize(System.EventArgs e) { base.OnResize(e); PlaceAdmin(); }
@@ -43,7 +43,7 @@ namespace MiveZa
         void PlaceAdmin()
         {
             int w = admin.PreferredWidth();
-            admin.SetBounds(LangRect(0).X - Ui.S(20) - w, (Height - Ui.S(44)) / 2, w, Ui.S(44));
+            admin.SetBounds(LangRect(0).X - Ui.ToPixels(20) - w, (Height - Ui.ToPixels(44)) / 2, w, Ui.ToPixels(44));
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -51,12 +51,12 @@ namespace MiveZa
             Graphics g = e.Graphics;
             g.Clear(BackColor);
             Ui.Draw(g, "MiveZa " + MainForm.AppName, Ui.B(28), Color.White,
-                new Rectangle(Ui.S(28), 0, Width / 2, Height));
+                new Rectangle(Ui.ToPixels(28), 0, Width / 2, Height));
             for (int i = 0; i < Ui.LangCodes.Length; i++)
             {
                 Rectangle r = LangRect(i);
                 bool on = i == Ui.Lang;
-                Ui.FillRound(g, r, Ui.S(10), on ? Color.White : Ui.AccentDark, Color.Empty);
+                Ui.FillRound(g, r, Ui.ToPixels(10), on ? Color.White : Ui.AccentDark, Color.Empty);
                 Ui.Draw(g, Ui.LangCodes[i].ToUpperInvariant(), Ui.B(15), on ? Ui.Accent : Color.White, r,
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             }

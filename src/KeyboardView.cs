@@ -14,10 +14,10 @@ namespace MiveZa {
     public event Action Changed;
 
     /// <summary>
-    /// A unit is capped at S(52) and otherwise sized so the 22.5-unit-wide layout fits the width.
+    /// A unit is capped at ToPixels(52) and otherwise sized so the 22.5-unit-wide layout fits the width.
     /// </summary>
-    int Unit(int w) { return (int)Math.Min(Ui.S(52), w / Units); }
-    int ExtraH { get { return Extras.Count > 0 ? Ui.S(64) : 0; } }
+    int Unit(int w) { return (int)Math.Min(Ui.ToPixels(52), w / Units); }
+    int ExtraH { get { return Extras.Count > 0 ? Ui.ToPixels(64) : 0; } }
     // Keys of an optional group the user has not activated are drawn faded and are not counted.
     public bool Faded(KeyDef k) { return k.Group != null && !Active.Contains(k.GroupKey) && !Tested.Contains(k.Id); }
     public bool Counts(KeyDef k) { return !Faded(k) && !Ignored.Contains(k.Id); }
@@ -25,7 +25,7 @@ namespace MiveZa {
     /// <summary>
     /// 6.4 units cover the six rows including the 0.4 gap after the function row.
     /// </summary>
-    protected override int BodyHeight(int w) { return (int)(Unit(w) * 6.4f) + Ui.S(14) + ExtraH + Ui.S(26); }
+    protected override int BodyHeight(int w) { return (int)(Unit(w) * 6.4f) + Ui.ToPixels(14) + ExtraH + Ui.ToPixels(26); }
 
     RectangleF Rect(KeyDef k, Rectangle b) {
       int u = Unit(b.Width);
@@ -45,7 +45,7 @@ namespace MiveZa {
         if (faded) {
           g.SmoothingMode = SmoothingMode.AntiAlias;
           // Inset by half a pixel so the one-pixel dashed outline lands on whole pixels.
-          using (var path = Ui.Round(new RectangleF(rr.X + .5f, rr.Y + .5f, rr.Width - 1, rr.Height - 1), Ui.S(6)))
+          using (var path = Ui.Round(new RectangleF(rr.X + .5f, rr.Y + .5f, rr.Width - 1, rr.Height - 1), Ui.ToPixels(6)))
           using (var p = new Pen(Ui.Faint, Math.Max(1, Ui.Scale))) { p.DashStyle = DashStyle.Dash; using (var f = new SolidBrush(Ui.Bg)) g.FillPath(f, path); g.DrawPath(p, path); }
           // Restored here because the normal-key path relies on the default mode.
           g.SmoothingMode = SmoothingMode.None;
@@ -55,31 +55,31 @@ namespace MiveZa {
           var fill = down ? Ui.Accent : ok ? Ui.Green : off ? Ui.Bg : Color.White;
           var edge = down ? Ui.AccentDark : ok ? Color.FromArgb(5, 150, 105) : Ui.Border;
           ink = down || ok ? Color.White : off ? Ui.Border : Ui.Text;
-          Ui.FillRound(g, rr, Ui.S(6), fill, edge);
+          Ui.FillRound(g, rr, Ui.ToPixels(6), fill, edge);
           // Bottom stroke shown only on untested, not-ignored keys.
-          if (!down && !ok && !off) using (var toneEdge = new Pen(Ui.Border, Ui.S(2))) g.DrawLine(toneEdge, rr.X + Ui.S(4), rr.Bottom - 1, rr.Right - Ui.S(4), rr.Bottom - 1);
+          if (!down && !ok && !off) using (var toneEdge = new Pen(Ui.Border, Ui.ToPixels(2))) g.DrawLine(toneEdge, rr.X + Ui.ToPixels(4), rr.Bottom - 1, rr.Right - Ui.ToPixels(4), rr.Bottom - 1);
         }
         if (k.Glyph != null) {
           Ui.Glyph(g, k.Glyph, 13, ink, rr);
         } else {
           var label = k.Label ?? KeyLayout.LayoutLabel(k.Id);
           float f = label.Length > 4 ? 11.5f : label.Length > 2 ? 12.5f : 15;
-          // Font shrinks in proportion once a key is shorter than S(48), and is never enlarged.
-          Ui.Draw(g, label, Ui.F(f * Math.Min(1, r.Height / Ui.S(48))), ink, rr, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+          // Font shrinks in proportion once a key is shorter than ToPixels(48), and is never enlarged.
+          Ui.Draw(g, label, Ui.F(f * Math.Min(1, r.Height / Ui.ToPixels(48))), ink, rr, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         }
       }
 
-      int y = b.Y + (int)(Unit(b.Width) * 6.4f) + Ui.S(14);
+      int y = b.Y + (int)(Unit(b.Width) * 6.4f) + Ui.ToPixels(14);
       if (Extras.Count > 0) {
         Ui.Draw(g, Ui.L("Otras teclas detectadas", "Other keys detected", "Outras teclas detectadas"), Ui.F(13.5f), Ui.Muted,
-          new Rectangle(b.X, y, b.Width, Ui.S(22)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+          new Rectangle(b.X, y, b.Width, Ui.ToPixels(22)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         int x = b.X;
         foreach (var e in Extras) {
           bool down = Down.Contains(e.Key);
-          int w = Ui.TextW(e.Value, Ui.B(12.5f)) + Ui.S(18);
+          int w = Ui.TextW(e.Value, Ui.B(12.5f)) + Ui.ToPixels(18);
           // Extras that do not fit on one line are dropped, not wrapped.
           if (x + w > b.Right) break;
-          x += Ui.Pill(g, e.Value, x, y + Ui.S(26), Color.White, down ? Ui.Accent : Ui.Green) + Ui.S(8);
+          x += Ui.Pill(g, e.Value, x, y + Ui.ToPixels(26), Color.White, down ? Ui.Accent : Ui.Green) + Ui.ToPixels(8);
         }
         y += ExtraH;
       }
@@ -91,16 +91,16 @@ namespace MiveZa {
     }
 
     static int Legend(Graphics g, int x, int y, Color fill, Color border, bool dashed, string text) {
-      var r = new Rectangle(x, y + Ui.S(5), Ui.S(16), Ui.S(16));
+      var r = new Rectangle(x, y + Ui.ToPixels(5), Ui.ToPixels(16), Ui.ToPixels(16));
       if (dashed)
         using (var p = new Pen(border)) { p.DashStyle = DashStyle.Dash; using (var b = new SolidBrush(fill)) g.FillRectangle(b, r); g.DrawRectangle(p, r); }
       else
-        Ui.FillRound(g, r, Ui.S(4), fill, border);
+        Ui.FillRound(g, r, Ui.ToPixels(4), fill, border);
       int tw = Ui.TextW(text, Ui.F(13.5f));
       Ui.Draw(g, text, Ui.F(13.5f), Ui.Muted,
-        new Rectangle(x + Ui.S(22), y, tw + Ui.S(4), Ui.S(26)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
-      // Width used includes the swatch, the text and a trailing S(22) gap before the next entry.
-      return Ui.S(22) + tw + Ui.S(22);
+        new Rectangle(x + Ui.ToPixels(22), y, tw + Ui.ToPixels(4), Ui.ToPixels(26)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+      // Width used includes the swatch, the text and a trailing ToPixels(22) gap before the next entry.
+      return Ui.ToPixels(22) + tw + Ui.ToPixels(22);
     }
 
     protected override void OnMouseClick(MouseEventArgs e) {
@@ -123,16 +123,16 @@ namespace MiveZa {
 
   class KeyLog : Card {
     public List<string> Lines = new List<string>();
-    protected override int BodyHeight(int w) { return Ui.S(28) * 8; }
+    protected override int BodyHeight(int w) { return Ui.ToPixels(28) * 8; }
     protected override void PaintBody(Graphics g, Rectangle b) {
       int y = b.Y;
       if (Lines.Count == 0) Ui.Draw(g, Ui.L("Presiona cualquier tecla…", "Press any key…", "Pressione qualquer tecla…"), Ui.F(15), Ui.Faint,
-        new Rectangle(b.X, y, b.Width, Ui.S(28)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        new Rectangle(b.X, y, b.Width, Ui.ToPixels(28)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       // Only the first eight lines are drawn; the first is the most recent one in bold.
       for (int i = 0; i < Lines.Count && i < 8; i++) {
         Ui.Draw(g, Lines[i], i == 0 ? Ui.B(14.5f) : Ui.F(14.5f), i == 0 ? Ui.Text : Ui.Muted,
-          new Rectangle(b.X, y, b.Width, Ui.S(28)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
-        y += Ui.S(28);
+          new Rectangle(b.X, y, b.Width, Ui.ToPixels(28)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        y += Ui.ToPixels(28);
       }
     }
   }
@@ -141,31 +141,31 @@ namespace MiveZa {
     public int Tested, Total, Now, Max, Extra;
     public RoundButton Reset = new RoundButton(), Full = new RoundButton();
     public KeyStats() { Controls.Add(Reset); Controls.Add(Full); }
-    protected override int BodyHeight(int w) { return Ui.S(28) * 8; }
+    protected override int BodyHeight(int w) { return Ui.ToPixels(28) * 8; }
     protected override void OnResize(EventArgs e) {
       base.OnResize(e);
-      int bw = (Width - Pad * 2 - Ui.S(10)) / 2;
-      Reset.SetBounds(Pad, Height - Ui.S(22) - Ui.S(44), bw, Ui.S(44));
-      Full.SetBounds(Pad + bw + Ui.S(10), Height - Ui.S(22) - Ui.S(44), bw, Ui.S(44));
+      int bw = (Width - Pad * 2 - Ui.ToPixels(10)) / 2;
+      Reset.SetBounds(Pad, Height - Ui.ToPixels(22) - Ui.ToPixels(44), bw, Ui.ToPixels(44));
+      Full.SetBounds(Pad + bw + Ui.ToPixels(10), Height - Ui.ToPixels(22) - Ui.ToPixels(44), bw, Ui.ToPixels(44));
     }
     protected override void PaintBody(Graphics g, Rectangle b) {
-      Ui.Draw(g, Tested + " / " + Total, Ui.B(36), Tested >= Total && Total > 0 ? Ui.Green : Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.S(50)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+      Ui.Draw(g, Tested + " / " + Total, Ui.B(36), Tested >= Total && Total > 0 ? Ui.Green : Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.ToPixels(50)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       string sub = Ui.L("teclas probadas", "keys tested", "teclas testadas") + (Extra > 0 ? "  ·  +" + Extra + Ui.L(" extra", " extra", " extra") : "");
-      Ui.Draw(g, sub, Ui.F(15), Ui.Muted, new Rectangle(b.X, b.Y + Ui.S(50), b.Width, Ui.S(24)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
-      var bar = new Rectangle(b.X, b.Y + Ui.S(86), b.Width, Ui.S(10));
-      Ui.FillRound(g, bar, Ui.S(5), Ui.Empty, Color.Empty);
+      Ui.Draw(g, sub, Ui.F(15), Ui.Muted, new Rectangle(b.X, b.Y + Ui.ToPixels(50), b.Width, Ui.ToPixels(24)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+      var bar = new Rectangle(b.X, b.Y + Ui.ToPixels(86), b.Width, Ui.ToPixels(10));
+      Ui.FillRound(g, bar, Ui.ToPixels(5), Ui.Empty, Color.Empty);
       // The fill is at least as wide as the bar is high, so a small count still shows a round dot;
       // Tested is clamped to Total.
       if (Total > 0 && Tested > 0)
-        Ui.FillRound(g, new Rectangle(bar.X, bar.Y, Math.Max(bar.Height, bar.Width * Math.Min(Tested, Total) / Total), bar.Height), Ui.S(5), Tested >= Total ? Ui.Green : Ui.Accent, Color.Empty);
-      int y = b.Y + Ui.S(110);
+        Ui.FillRound(g, new Rectangle(bar.X, bar.Y, Math.Max(bar.Height, bar.Width * Math.Min(Tested, Total) / Total), bar.Height), Ui.ToPixels(5), Tested >= Total ? Ui.Green : Ui.Accent, Color.Empty);
+      int y = b.Y + Ui.ToPixels(110);
       using (var pen = new Pen(Ui.Border)) {
-        Ui.Draw(g, Ui.L("Presionadas ahora", "Held now", "Pressionadas agora"), Ui.F(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.S(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
-        Ui.Draw(g, Now.ToString(), Ui.B(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.S(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
-        g.DrawLine(pen, b.X, y + Ui.S(34), b.Right, y + Ui.S(34));
-        y += Ui.S(35);
-        Ui.Draw(g, Ui.L("Máximo a la vez", "Max at once", "Máximo de uma vez"), Ui.F(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.S(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
-        Ui.Draw(g, Max.ToString(), Ui.B(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.S(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        Ui.Draw(g, Ui.L("Presionadas ahora", "Held now", "Pressionadas agora"), Ui.F(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        Ui.Draw(g, Now.ToString(), Ui.B(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        g.DrawLine(pen, b.X, y + Ui.ToPixels(34), b.Right, y + Ui.ToPixels(34));
+        y += Ui.ToPixels(35);
+        Ui.Draw(g, Ui.L("Máximo a la vez", "Max at once", "Máximo de uma vez"), Ui.F(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        Ui.Draw(g, Max.ToString(), Ui.B(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       }
     }
   }

@@ -50,8 +50,8 @@ namespace MiveZa {
             StartPosition = FormStartPosition.CenterScreen;
             DoubleBuffered = true;
             var wa = Screen.PrimaryScreen.WorkingArea;
-            Size = new Size(Math.Min(Ui.S(1380), (int)(wa.Width * 0.96)), Math.Min(Ui.S(920), (int)(wa.Height * 0.96)));
-            MinimumSize = new Size(Math.Min(Ui.S(980), wa.Width), Math.Min(Ui.S(640), wa.Height));
+            Size = new Size(Math.Min(Ui.ToPixels(1380), (int)(wa.Width * 0.96)), Math.Min(Ui.ToPixels(920), (int)(wa.Height * 0.96)));
+            MinimumSize = new Size(Math.Min(Ui.ToPixels(980), wa.Width), Math.Min(Ui.ToPixels(640), wa.Height));
 
             header = new Header(this); Controls.Add(header);
             nav = new NavBar(this); Controls.Add(nav);
@@ -84,7 +84,7 @@ namespace MiveZa {
             // One notch = the lines Windows has configured, or ~100 px without asking.
             int lines = SystemInformation.MouseWheelScrollLines;
             // A value of 0 or less (no lines, or page scrolling) falls back to a fixed step.
-            int step = lines <= 0 ? Ui.S(100) : lines * Ui.S(36);
+            int step = lines <= 0 ? Ui.ToPixels(100) : lines * Ui.ToPixels(36);
             int max = Math.Max(0, current.AutoScrollMinSize.Height - current.ClientSize.Height);
             // With 3 lines and a scale of 1, one notch down gives 120 * 108 / 120 = 108 px; the
             // result is clamped to the range 0..max.
@@ -226,12 +226,12 @@ namespace MiveZa {
         void LayoutAll() {
             // OnResize can fire during construction, before the header exists.
             if (header == null) return;
-            int hh = Ui.S(116), side = Ui.S(24);
+            int hh = Ui.ToPixels(116), side = Ui.ToPixels(24);
             header.SetBounds(0, 0, ClientSize.Width, hh);
-            int nw = Ui.S(250);
+            int nw = Ui.ToPixels(250);
             nav.SetBounds(side, hh + side, nw, ClientSize.Height - hh - side * 2);
             if (current != null)
-                current.SetBounds(side + nw + Ui.S(20), hh + side, ClientSize.Width - (side + nw + Ui.S(20)) - Ui.S(4), ClientSize.Height - hh - side);
+                current.SetBounds(side + nw + Ui.ToPixels(20), hh + side, ClientSize.Width - (side + nw + Ui.ToPixels(20)) - Ui.ToPixels(4), ClientSize.Height - hh - side);
         }
 
         public void ExportReport() {

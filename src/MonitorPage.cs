@@ -11,21 +11,21 @@ namespace MiveZa
     {
         public Sensor Sensor;
 
-        protected override int BodyHeight(int w) { return Ui.S(210); }
+        protected override int BodyHeight(int w) { return Ui.ToPixels(210); }
 
         protected override void PaintBody(Graphics g, Rectangle b)
         {
             Sensor s = Sensor;
             if (s == null) return;
             Ui.Draw(g, float.IsNaN(s.Value) ? "—" : Ui.Num(s.Value) + " " + s.Unit, Ui.B(30), Ui.Text,
-                new Rectangle(b.X, b.Y, b.Width / 2, Ui.S(40)));
+                new Rectangle(b.X, b.Y, b.Width / 2, Ui.ToPixels(40)));
             Ui.Draw(g, Ui.L("Máximo: ", "Peak: ", "Máximo: ") + Ui.Num(s.Max) + " " + s.Unit, Ui.F(14.5f), Ui.Muted,
-                new Rectangle(b.X + b.Width / 2, b.Y, b.Width / 2, Ui.S(40)),
+                new Rectangle(b.X + b.Width / 2, b.Y, b.Width / 2, Ui.ToPixels(40)),
                 TextFormatFlags.Right | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             // Slots that hold no reading yet are gaps, so the line starts at the right edge.
             float[] vals = new float[s.Hist.Length];
             for (int i = 0; i < vals.Length; i++) vals[i] = i < vals.Length - s.Count ? float.NaN : s.Hist[i];
-            Draw.Lines(g, new Rectangle(b.X, b.Y + Ui.S(50), b.Width, b.Height - Ui.S(50)), new List<float[]> { vals },
+            Draw.Lines(g, new Rectangle(b.X, b.Y + Ui.ToPixels(50), b.Width, b.Height - Ui.ToPixels(50)), new List<float[]> { vals },
                 new List<Color> { Ui.Kind(s.Kind)[3] }, 0, 100, 4, s.IsTemp ? "°" : "%");
         }
     }

@@ -26,22 +26,22 @@ namespace MiveZa
         // Captions are read while painting, so a new language only needs a repaint.
         public void Rebuild() { Invalidate(); }
 
-        int ItemH { get { return Ui.S(52); } }
-        Rectangle Item(int i) { return new Rectangle(Ui.S(10), Ui.S(10) + i * ItemH, Width - Ui.S(20), ItemH - Ui.S(4)); }
+        int ItemH { get { return Ui.ToPixels(52); } }
+        Rectangle Item(int i) { return new Rectangle(Ui.ToPixels(10), Ui.ToPixels(10) + i * ItemH, Width - Ui.ToPixels(20), ItemH - Ui.ToPixels(4)); }
 
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
             g.Clear(BackColor);
-            Ui.FillRound(g, new Rectangle(0, 0, Width, Math.Min(Height, Item(pages.Count).Y + Ui.S(6))), Ui.S(16), Ui.Card, Ui.Border);
+            Ui.FillRound(g, new Rectangle(0, 0, Width, Math.Min(Height, Item(pages.Count).Y + Ui.ToPixels(6))), Ui.ToPixels(16), Ui.Card, Ui.Border);
             for (int i = 0; i < pages.Count; i++)
             {
                 Rectangle r = Item(i);
                 bool on = i == selected;
-                if (on) Ui.FillRound(g, r, Ui.S(10), Ui.AccentBg, Color.Empty);
-                Ui.Glyph(g, pages[i].Glyph, 17, on ? Ui.Accent : Ui.Muted, new Rectangle(r.X + Ui.S(8), r.Y, Ui.S(32), r.Height));
+                if (on) Ui.FillRound(g, r, Ui.ToPixels(10), Ui.AccentBg, Color.Empty);
+                Ui.Glyph(g, pages[i].Glyph, 17, on ? Ui.Accent : Ui.Muted, new Rectangle(r.X + Ui.ToPixels(8), r.Y, Ui.ToPixels(32), r.Height));
                 Ui.Draw(g, pages[i].Caption, on ? Ui.B(15.5f) : Ui.F(15.5f), on ? Ui.AccentDark : Ui.Text,
-                    new Rectangle(r.X + Ui.S(48), r.Y, r.Width - Ui.S(52), r.Height));
+                    new Rectangle(r.X + Ui.ToPixels(48), r.Y, r.Width - Ui.ToPixels(52), r.Height));
             }
         }
 

@@ -12,9 +12,9 @@ namespace MiveZa {
         public SysInfo Info;
         public Advice Advice;
 
-        int SlotH { get { return Ui.S(78); } }
+        int SlotH { get { return Ui.ToPixels(78); } }
 
-        bool TwoCol(int w) { return w >= Ui.S(720); }
+        bool TwoCol(int w) { return w >= Ui.ToPixels(720); }
 
         protected override int BodyHeight(int w) {
             if (Info == null) return 0;
@@ -22,13 +22,13 @@ namespace MiveZa {
             // modules are never hidden when the board reports fewer slots than it has.
             int slots = Math.Max(Info.RamSlots, Info.Modules.Count);
             int sl = slots * SlotH;
-            int kv = Kv().Count * Ui.S(35);
+            int kv = Kv().Count * Ui.ToPixels(35);
             // In two columns the taller of slots or data sets the height; stacked, both add up
             // with a 16-unit gap, which must match the kx/ky layout in PaintBody.
-            int body = TwoCol(w) ? Math.Max(sl, kv) : sl + Ui.S(16) + kv;
+            int body = TwoCol(w) ? Math.Max(sl, kv) : sl + Ui.ToPixels(16) + kv;
             // The 18-unit gap before the advice must match aBottom in PaintBody, or the advice box
             // is clipped or leaves a gap.
-            return body + Ui.S(18) + Draw.AdviceHeight(w, Advice);
+            return body + Ui.ToPixels(18) + Draw.AdviceHeight(w, Advice);
         }
 
         List<Kv> Kv() {
@@ -70,38 +70,38 @@ namespace MiveZa {
                 MemModule m = n < i.Modules.Count ? i.Modules[n] : null;
                 // 24 units are taken off in two-column mode as a gutter before the data column;
                 // the 12 off the height leaves a gap between rows.
-                SlotRow(g, new Rectangle(b.X, y, slotsW - (two ? Ui.S(24) : 0), SlotH - Ui.S(12)), n, m);
+                SlotRow(g, new Rectangle(b.X, y, slotsW - (two ? Ui.ToPixels(24) : 0), SlotH - Ui.ToPixels(12)), n, m);
                 y += SlotH;
             }
 
             // datos a la derecha (o bajo los slots)
             int kx = two ? b.X + slotsW : b.X;
-            int ky = two ? b.Y : y + Ui.S(16);
+            int ky = two ? b.Y : y + Ui.ToPixels(16);
             int kw = two ? b.Width - slotsW : b.Width;
             using (Pen divider = new Pen(Ui.Border))
             foreach (Kv k in Kv()) {
-                Ui.Draw(g, k.Label, Ui.F(15.5f), Ui.Muted, new Rectangle(kx, ky, kw / 2, Ui.S(35)));
+                Ui.Draw(g, k.Label, Ui.F(15.5f), Ui.Muted, new Rectangle(kx, ky, kw / 2, Ui.ToPixels(35)));
                 Ui.Draw(g, k.Value, k.Strong ? Ui.B(15.5f) : Ui.F(15.5f), k.Color,
-                    new Rectangle(kx + kw / 3, ky, kw - kw / 3, Ui.S(35)),
+                    new Rectangle(kx + kw / 3, ky, kw - kw / 3, Ui.ToPixels(35)),
                     TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-                g.DrawLine(divider, kx, ky + Ui.S(35) - 1, kx + kw, ky + Ui.S(35) - 1);
-                ky += Ui.S(35);
+                g.DrawLine(divider, kx, ky + Ui.ToPixels(35) - 1, kx + kw, ky + Ui.ToPixels(35) - 1);
+                ky += Ui.ToPixels(35);
             }
 
             // la recomendación, debajo de todo
-            int aBottom = (two ? Math.Max(y, ky) : ky) + Ui.S(18);
+            int aBottom = (two ? Math.Max(y, ky) : ky) + Ui.ToPixels(18);
             Draw.Advice(g, new Rectangle(b.X, aBottom, b.Width, Draw.AdviceHeight(b.Width, Advice)), Advice);
         }
 
         void SlotRow(Graphics g, Rectangle r, int i, MemModule m) {
             // el dibujo de la tira a la izquierda, los datos a la derecha
-            int areaW = Math.Min(Ui.S(230), r.Width / 2);
-            Rectangle area = new Rectangle(r.X, r.Y + Ui.S(6), areaW, r.Height - Ui.S(12));
+            int areaW = Math.Min(Ui.ToPixels(230), r.Width / 2);
+            Rectangle area = new Rectangle(r.X, r.Y + Ui.ToPixels(6), areaW, r.Height - Ui.ToPixels(12));
 
             g.SmoothingMode = SmoothingMode.AntiAlias;
             if (m == null) {
-                using (GraphicsPath gp = Ui.Round(area, Ui.S(6)))
-                using (Pen dash = new Pen(Ui.Faint, Ui.S(1.5f))) {
+                using (GraphicsPath gp = Ui.Round(area, Ui.ToPixels(6)))
+                using (Pen dash = new Pen(Ui.Faint, Ui.ToPixels(1.5f))) {
                     dash.DashStyle = DashStyle.Dash;
                     using (SolidBrush b = new SolidBrush(Ui.Bg)) g.FillPath(b, gp);
                     g.DrawPath(dash, gp);
@@ -113,33 +113,33 @@ namespace MiveZa {
                 Color board = m.Soldered ? Color.FromArgb(75, 85, 99) : Color.FromArgb(22, 128, 82);
                 // The board stops 6 units short so the gold contacts at the bottom overlap its
                 // lower edge.
-                using (GraphicsPath gp = Ui.Round(new Rectangle(area.X, area.Y, area.Width, area.Height - Ui.S(6)), Ui.S(4)))
+                using (GraphicsPath gp = Ui.Round(new Rectangle(area.X, area.Y, area.Width, area.Height - Ui.ToPixels(6)), Ui.ToPixels(4)))
                 using (SolidBrush b = new SolidBrush(board)) g.FillPath(b, gp);
 
                 using (SolidBrush gold = new SolidBrush(Color.FromArgb(234, 179, 8)))
-                for (int x = area.X + Ui.S(8); x < area.Right - Ui.S(8); x += Ui.S(5)) {
+                for (int x = area.X + Ui.ToPixels(8); x < area.Right - Ui.ToPixels(8); x += Ui.ToPixels(5)) {
                     // Contacts within 5 units of the 42% point are skipped to leave the notch in
                     // the strip.
-                    if (Math.Abs(x - (area.X + area.Width * 0.42)) > Ui.S(5))
-                        g.FillRectangle(gold, x, area.Bottom - Ui.S(10), Ui.S(3), Ui.S(8));
+                    if (Math.Abs(x - (area.X + area.Width * 0.42)) > Ui.ToPixels(5))
+                        g.FillRectangle(gold, x, area.Bottom - Ui.ToPixels(10), Ui.ToPixels(3), Ui.ToPixels(8));
                 }
 
                 int chips = 4;
                 // Four chips share the width less 20 units of margin, each followed by a 6-unit
                 // gap.
-                int cw = (area.Width - Ui.S(20)) / chips - Ui.S(6);
+                int cw = (area.Width - Ui.ToPixels(20)) / chips - Ui.ToPixels(6);
                 using (SolidBrush chip = new SolidBrush(Color.FromArgb(31, 41, 55)))
                 for (int c = 0; c < chips; c++)
-                    g.FillRectangle(chip, area.X + Ui.S(12) + c * (cw + Ui.S(6)), area.Y + Ui.S(7),
-                        cw, area.Height - Ui.S(26));
+                    g.FillRectangle(chip, area.X + Ui.ToPixels(12) + c * (cw + Ui.ToPixels(6)), area.Y + Ui.ToPixels(7),
+                        cw, area.Height - Ui.ToPixels(26));
 
                 string size = Ui.Gb(m.Bytes);
-                int bw = Ui.TextW(size, Ui.Bold(13.5f)) + Ui.S(16);
-                int bh = Ui.S(22);
+                int bw = Ui.TextW(size, Ui.Bold(13.5f)) + Ui.ToPixels(16);
+                int bh = Ui.ToPixels(22);
                 // The badge is centred in the strip area less the 16-unit contact band at the
                 // bottom.
-                Rectangle badge = new Rectangle(area.X + (area.Width - bw) / 2, area.Y + (area.Height - Ui.S(16) - bh) / 2, bw, bh);
-                Ui.FillRound(g, badge, Ui.S(4), Color.White, Color.Empty);
+                Rectangle badge = new Rectangle(area.X + (area.Width - bw) / 2, area.Y + (area.Height - Ui.ToPixels(16) - bh) / 2, bw, bh);
+                Ui.FillRound(g, badge, Ui.ToPixels(4), Color.White, Color.Empty);
                 Ui.Draw(g, size, Ui.Bold(13.5f), Ui.Text, badge,
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             }
@@ -147,21 +147,21 @@ namespace MiveZa {
             g.SmoothingMode = SmoothingMode.None;
 
             // datos
-            int tx = area.Right + Ui.S(16);
+            int tx = area.Right + Ui.ToPixels(16);
             int tw = r.Right - tx;
             // Slot numbers shown are 1-based; the locator is added only when the module reports
             // one.
             Ui.Draw(g, Ui.L("Ranura ", "Slot ", "Slot ") + (i + 1) + (m != null && m.Locator != "" ? "  ·  " + m.Locator : ""),
-                Ui.F(13.5f), Ui.Muted, new Rectangle(tx, r.Y + Ui.S(4), tw, Ui.S(20)));
+                Ui.F(13.5f), Ui.Muted, new Rectangle(tx, r.Y + Ui.ToPixels(4), tw, Ui.ToPixels(20)));
             if (m == null) {
                 Ui.Draw(g, Ui.L("Disponible para ampliar", "Available for an upgrade", "Disponível para ampliar"),
-                    Ui.B(15.5f), Ui.GreenText, new Rectangle(tx, r.Y + Ui.S(24), tw, Ui.S(24)));
+                    Ui.B(15.5f), Ui.GreenText, new Rectangle(tx, r.Y + Ui.ToPixels(24), tw, Ui.ToPixels(24)));
             } else {
                 string line1 = Ui.Gb(m.Bytes) + " " + HwInfo.MemTypeName(m.Type, m.Speed) + (m.Speed > 0 ? " · " + m.Speed + " MHz" : "");
                 if (m.Soldered) line1 += " · " + Ui.L("soldada", "soldered", "soldada");
-                Ui.Draw(g, line1, Ui.B(15.5f), Ui.Text, new Rectangle(tx, r.Y + Ui.S(24), tw, Ui.S(24)));
+                Ui.Draw(g, line1, Ui.B(15.5f), Ui.Text, new Rectangle(tx, r.Y + Ui.ToPixels(24), tw, Ui.ToPixels(24)));
                 Ui.Draw(g, (m.Maker + "  " + m.Part).Trim(), Ui.F(13.5f), Ui.Muted,
-                    new Rectangle(tx, r.Y + Ui.S(46), tw, Ui.S(20)));
+                    new Rectangle(tx, r.Y + Ui.ToPixels(46), tw, Ui.ToPixels(20)));
             }
         }
     }

@@ -16,14 +16,14 @@ namespace MiveZa
         /// The body height must match the layout in PaintBody: header area, six 35-pixel rows, a
         /// 16-pixel gap and the verdict box.
         /// </summary>
-        protected override int BodyHeight(int w) { return Ui.S(150) + 6 * Ui.S(35) + Ui.S(16) + Ui.S(120); }
+        protected override int BodyHeight(int w) { return Ui.ToPixels(150) + 6 * Ui.ToPixels(35) + Ui.ToPixels(16) + Ui.ToPixels(120); }
         protected override void PaintBody(Graphics g, Rectangle b)
         {
             // Percent is capped at 100 in case Done runs past Total, and stays 0 when there is no
             // tester or Total is zero.
             double pct = T != null && T.Total > 0 ? Math.Min(100, T.Done * 100.0 / T.Total) : 0;
             bool run = T != null && T.Running;
-            Ui.Draw(g, Ui.Num(pct, 0) + "%", Ui.B(44), Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.S(60)),
+            Ui.Draw(g, Ui.Num(pct, 0) + "%", Ui.B(44), Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.ToPixels(60)),
                 TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             string phase;
             if (run)
@@ -35,14 +35,14 @@ namespace MiveZa
                 phase = Last != null
                     ? (Last.Completed ? Ui.L("Completado", "Completed", "Concluído") : Ui.L("Detenido", "Stopped", "Interrompido"))
                     : Ui.L("Listo para empezar", "Ready to start", "Pronto para começar");
-            Ui.Draw(g, phase, Ui.F(15.5f), Ui.Text, new Rectangle(b.X, b.Y + Ui.S(62), b.Width, Ui.S(26)),
+            Ui.Draw(g, phase, Ui.F(15.5f), Ui.Text, new Rectangle(b.X, b.Y + Ui.ToPixels(62), b.Width, Ui.ToPixels(26)),
                 TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-            Rectangle bar = new Rectangle(b.X, b.Y + Ui.S(100), b.Width, Ui.S(12));
-            Ui.FillRound(g, bar, Ui.S(6), Ui.Empty, Color.Empty);
+            Rectangle bar = new Rectangle(b.X, b.Y + Ui.ToPixels(100), b.Width, Ui.ToPixels(12));
+            Ui.FillRound(g, bar, Ui.ToPixels(6), Ui.Empty, Color.Empty);
             // The filled bar is at least as wide as it is tall, so a small percentage still draws
             // a round dot instead of a sliver.
             if (pct > 0)
-                Ui.FillRound(g, new Rectangle(bar.X, bar.Y, Math.Max(bar.Height, (int)(bar.Width * pct / 100)), bar.Height), Ui.S(6), Ui.Accent, Color.Empty);
+                Ui.FillRound(g, new Rectangle(bar.X, bar.Y, Math.Max(bar.Height, (int)(bar.Width * pct / 100)), bar.Height), Ui.ToPixels(6), Ui.Accent, Color.Empty);
 
             double secs = T != null ? T.Clock.Elapsed.TotalSeconds : 0;
             // Speed is held back until half a second has passed, so the first ticks don't show a
@@ -64,20 +64,20 @@ namespace MiveZa
             // GB, Total = 8 GB and 100 MB/s it shows about 51 seconds.
             rows.Add(new Kv(Ui.L("Restante (aprox.)", "Remaining (approx.)", "Restante (aprox.)"), run && rate > 0 ? Ui.Time((T.Total - T.Done) / rate) : "—"));
 
-            int row = b.Y + Ui.S(140);
+            int row = b.Y + Ui.ToPixels(140);
             using (Pen pen = new Pen(Ui.Border))
                 foreach (var it in rows)
                 {
-                    Ui.Draw(g, it.Label, Ui.F(15.5f), Ui.Muted, new Rectangle(b.X, row, b.Width / 2, Ui.S(35)),
+                    Ui.Draw(g, it.Label, Ui.F(15.5f), Ui.Muted, new Rectangle(b.X, row, b.Width / 2, Ui.ToPixels(35)),
                         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                     // The value column starts at one third of the width and is right-aligned, so
                     // it overlaps the label area and long values are clipped with an ellipsis.
-                    Ui.Draw(g, it.Value, it.Strong ? Ui.B(15.5f) : Ui.F(15.5f), it.Color, new Rectangle(b.X + b.Width / 3, row, b.Width - b.Width / 3, Ui.S(35)),
+                    Ui.Draw(g, it.Value, it.Strong ? Ui.B(15.5f) : Ui.F(15.5f), it.Color, new Rectangle(b.X + b.Width / 3, row, b.Width - b.Width / 3, Ui.ToPixels(35)),
                         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.Right | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-                    g.DrawLine(pen, b.X, row + Ui.S(35) - 1, b.Right, row + Ui.S(35) - 1);
-                    row += Ui.S(35);
+                    g.DrawLine(pen, b.X, row + Ui.ToPixels(35) - 1, b.Right, row + Ui.ToPixels(35) - 1);
+                    row += Ui.ToPixels(35);
                 }
-            row += Ui.S(16);
+            row += Ui.ToPixels(16);
 
             // Verdict levels: 0 passed, 1 running cleanly, 2 errors found, 3 idle with nothing run
             // yet.
@@ -137,22 +137,22 @@ namespace MiveZa
         /// At 900 scaled pixels or wider the buttons sit on the same row as the combo boxes;
         /// narrower, they drop below, so the card is taller.
         /// </summary>
-        public override int Measure(int width) { return width >= Ui.S(900) ? Ui.S(96) : Ui.S(160); }
+        public override int Measure(int width) { return width >= Ui.ToPixels(900) ? Ui.ToPixels(96) : Ui.ToPixels(160); }
 
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            int top = Ui.S(26);
-            Amount.SetBounds(Pad, top + Ui.S(6), Ui.S(330), Ui.S(32));
-            Passes.SetBounds(Amount.Right + Ui.S(12), top + Ui.S(6), Ui.S(150), Ui.S(32));
-            int sw = Math.Max(Ui.S(170), Start.PreferredWidth()), xw = Math.Max(Ui.S(130), Stop.PreferredWidth());
+            int top = Ui.ToPixels(26);
+            Amount.SetBounds(Pad, top + Ui.ToPixels(6), Ui.ToPixels(330), Ui.ToPixels(32));
+            Passes.SetBounds(Amount.Right + Ui.ToPixels(12), top + Ui.ToPixels(6), Ui.ToPixels(150), Ui.ToPixels(32));
+            int sw = Math.Max(Ui.ToPixels(170), Start.PreferredWidth()), xw = Math.Max(Ui.ToPixels(130), Stop.PreferredWidth());
             // This threshold must stay equal to the one in Measure, or the stacked buttons would
             // be cut off.
-            bool stacked = Width < Ui.S(900);
-            int by = stacked ? top + Ui.S(62) : top;
-            int bx = stacked ? Pad : Width - Pad - sw - xw - Ui.S(12);
-            Start.SetBounds(bx, by, sw, Ui.S(44));
-            Stop.SetBounds(bx + sw + Ui.S(12), by, xw, Ui.S(44));
+            bool stacked = Width < Ui.ToPixels(900);
+            int by = stacked ? top + Ui.ToPixels(62) : top;
+            int bx = stacked ? Pad : Width - Pad - sw - xw - Ui.ToPixels(12);
+            Start.SetBounds(bx, by, sw, Ui.ToPixels(44));
+            Stop.SetBounds(bx + sw + Ui.ToPixels(12), by, xw, Ui.ToPixels(44));
         }
     }
 

@@ -184,7 +184,7 @@ namespace MiveZa {
     public RamTester T;
     public static readonly Color Written = Color.FromArgb(199, 210, 254);
 
-    protected override int BodyHeight(int w) { return Ui.S(30) + Ui.S(330); }
+    protected override int BodyHeight(int w) { return Ui.ToPixels(30) + Ui.ToPixels(330); }
 
     protected override void PaintBody(Graphics g, Rectangle b) {
       int lx = b.X;
@@ -194,7 +194,7 @@ namespace MiveZa {
       lx += Legend(g, lx, b.Y, Ui.Red, Ui.L("Con errores", "Errors", "Com erros"));
       Legend(g, lx, b.Y, Ui.Amber, Ui.L("En proceso", "In progress", "Em andamento"));
 
-      Rectangle area = new Rectangle(b.X, b.Y + Ui.S(36), b.Width, b.Height - Ui.S(36));
+      Rectangle area = new Rectangle(b.X, b.Y + Ui.ToPixels(36), b.Width, b.Height - Ui.ToPixels(36));
       byte[] st = (T == null) ? new byte[0] : T.State;
       int n = st.Length;
       if (n == 0) {
@@ -206,7 +206,7 @@ namespace MiveZa {
       }
       // Cells shrink one step at a time until every row fits the height. If nothing fits, the loop
       // ends at size 4. For example, 16 cells in a 400-wide area fit at 22: 18 per row, 1 row.
-      int sz = Ui.S(22);
+      int sz = Ui.ToPixels(22);
       for (; sz > 4; sz--) {
         int cols = Math.Max(1, area.Width / sz);
         int rows = (n + cols - 1) / cols;
@@ -236,11 +236,11 @@ namespace MiveZa {
     /// Returns how far the next legend entry must move to the right.
     /// </summary>
     private static int Legend(Graphics g, int x, int y, Color c, String t) {
-      using (SolidBrush br = new SolidBrush(c)) g.FillRectangle(br, x, y + Ui.S(5), Ui.S(15), Ui.S(15));
+      using (SolidBrush br = new SolidBrush(c)) g.FillRectangle(br, x, y + Ui.ToPixels(5), Ui.ToPixels(15), Ui.ToPixels(15));
       int w = Ui.TextW(t, Ui.F(14.5f));
-      Ui.Draw(g, t, Ui.F(14.5f), Ui.Text, new Rectangle(x + Ui.S(21), y, w + Ui.S(4), Ui.S(25)),
+      Ui.Draw(g, t, Ui.F(14.5f), Ui.Text, new Rectangle(x + Ui.ToPixels(21), y, w + Ui.ToPixels(4), Ui.ToPixels(25)),
         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-      return w + Ui.S(42);
+      return w + Ui.ToPixels(42);
     }
   }
 }
