@@ -34,7 +34,7 @@ namespace MiveZa {
             Ui.Draw(g, h >= 0 ? Ui.Num(Math.Min(100, h)) + " %" : "—", Ui.B(40),
                 Ui.Text, new Rectangle(ring.X, ring.Y + gd / 2 - Ui.ToPixels(38), gd, Ui.ToPixels(52)),
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-            Ui.Draw(g, Ui.L("de salud", "health", "de saúde"), Ui.F(15), Ui.Muted,
+            Ui.Draw(g, Ui.L("de salud", "health", "de saúde"), Ui.RegularFont(15), Ui.Muted,
                 new Rectangle(ring.X, ring.Y + gd / 2 + Ui.ToPixels(14), gd, Ui.ToPixels(22)),
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
 

@@ -29,17 +29,17 @@ namespace MiveZa {
       Rectangle r = new Rectangle(b.X, b.Y + Ui.ToPixels(32), b.Width, b.Height - Ui.ToPixels(58));
       Draw.Lines(g, r, new List<float[]> { design, full },
         new List<Color> { Ui.Faint, Ui.Accent }, min, 100f, 4, "%");
-      Ui.Draw(g, h[0].Date.ToString("d", Ui.Culture), Ui.F(12.5f), Ui.Faint,
+      Ui.Draw(g, h[0].Date.ToString("d", Ui.Culture), Ui.RegularFont(12.5f), Ui.Faint,
         new Rectangle(r.X + Ui.ToPixels(44), r.Bottom, Ui.ToPixels(140), Ui.ToPixels(22)),
         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-      Ui.Draw(g, h[h.Count - 1].Date.ToString("d", Ui.Culture), Ui.F(12.5f), Ui.Faint,
+      Ui.Draw(g, h[h.Count - 1].Date.ToString("d", Ui.Culture), Ui.RegularFont(12.5f), Ui.Faint,
         new Rectangle(r.Right - Ui.ToPixels(140), r.Bottom, Ui.ToPixels(140), Ui.ToPixels(22)),
         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.Right | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
     }
     static int Legend(Graphics g, int x, int y, Color c, string t) {
       using (SolidBrush br = new SolidBrush(c)) g.FillRectangle(br, x, y + Ui.ToPixels(9), Ui.ToPixels(14), Ui.ToPixels(4));
-      int w = Ui.TextW(t, Ui.F(14));
-      Ui.Draw(g, t, Ui.F(14), Ui.Muted, new Rectangle(x + Ui.ToPixels(20), y, w + Ui.ToPixels(4), Ui.ToPixels(22)),
+      int w = Ui.TextW(t, Ui.RegularFont(14));
+      Ui.Draw(g, t, Ui.RegularFont(14), Ui.Muted, new Rectangle(x + Ui.ToPixels(20), y, w + Ui.ToPixels(4), Ui.ToPixels(22)),
         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
       return Ui.ToPixels(20) + w;
     }

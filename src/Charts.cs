@@ -41,7 +41,7 @@ namespace MiveZa
             // the other clips the note or leaves a gap.
             int h = Ui.ToPixels(18) + Ui.TextH(a.Title, Ui.B(17), w - Ui.ToPixels(64)) + Ui.ToPixels(4);
             foreach (string line in a.Lines)
-                h += Ui.ToPixels(8) + Ui.TextH(line, Ui.F(15), w - Ui.ToPixels(58));
+                h += Ui.ToPixels(8) + Ui.TextH(line, Ui.RegularFont(15), w - Ui.ToPixels(58));
             return h + Ui.ToPixels(18);
         }
 
@@ -71,7 +71,7 @@ namespace MiveZa
             foreach (string line in a.Lines)
             {
                 y += Ui.ToPixels(8);
-                int h = Ui.TextH(line, Ui.F(15), r.Width - Ui.ToPixels(58));
+                int h = Ui.TextH(line, Ui.RegularFont(15), r.Width - Ui.ToPixels(58));
                 using (SolidBrush b = new SolidBrush(c[3]))
                 {
                     g.SmoothingMode = SmoothingMode.AntiAlias;
@@ -80,7 +80,7 @@ namespace MiveZa
                     g.FillEllipse(b, r.X + Ui.ToPixels(26), y + Ui.ToPixels(8), Ui.ToPixels(6), Ui.ToPixels(6));
                     g.SmoothingMode = SmoothingMode.None;
                 }
-                Ui.Draw(g, line, Ui.F(15), Ui.Text,
+                Ui.Draw(g, line, Ui.RegularFont(15), Ui.Text,
                         new Rectangle(r.X + Ui.ToPixels(46), y, r.Width - Ui.ToPixels(58), h + 2),
                         TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl
                         | TextFormatFlags.NoPrefix);
@@ -112,14 +112,14 @@ namespace MiveZa
 
             // The name gets its measured width plus 12 but never more than half the row, so the
             // right-aligned detail always keeps at least the other half.
-            int nameW = Math.Min(r.Width / 2, Ui.TextW(c.Name, Ui.F(15.5f)) + Ui.ToPixels(12));
-            Ui.Draw(g, c.Name, Ui.F(15.5f), Ui.Text,
+            int nameW = Math.Min(r.Width / 2, Ui.TextW(c.Name, Ui.RegularFont(15.5f)) + Ui.ToPixels(12));
+            Ui.Draw(g, c.Name, Ui.RegularFont(15.5f), Ui.Text,
                     new Rectangle(r.X + d + Ui.ToPixels(12), r.Y, nameW, r.Height),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
 
             // Only alert rows colour their detail red. Every other kind uses the muted colour.
-            Ui.Draw(g, c.Detail, Ui.F(14.5f), c.Kind == Ui.Alert ? Ui.RedText : Ui.Muted,
+            Ui.Draw(g, c.Detail, Ui.RegularFont(14.5f), c.Kind == Ui.Alert ? Ui.RedText : Ui.Muted,
                     new Rectangle(r.X + d + Ui.ToPixels(12) + nameW, r.Y,
                                   r.Width - d - Ui.ToPixels(12) - nameW, r.Height),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
@@ -132,7 +132,7 @@ namespace MiveZa
                                  List<Color> colors, float min, float max,
                                  int gridLines, string unit)
         {
-            using (Font axis = Ui.F(12.5f))
+            using (Font axis = Ui.RegularFont(12.5f))
             {
                 int left = Ui.ToPixels(56);
                 Rectangle plot = new Rectangle(r.X + left, r.Y + Ui.ToPixels(6),
@@ -254,7 +254,7 @@ namespace MiveZa
                     new Rectangle(tx, Ui.ToPixels(30), maxW - tx, Ui.ToPixels(38)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
-            Ui.Draw(g, Line, Ui.F(15), Ui.Muted,
+            Ui.Draw(g, Line, Ui.RegularFont(15), Ui.Muted,
                     new Rectangle(tx, Ui.ToPixels(70), maxW - tx, Ui.ToPixels(28)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
@@ -289,7 +289,7 @@ namespace MiveZa
             Ui.FillRound(g, ic, Ui.ToPixels(10), Color.FromArgb(28, Tint), Color.Empty);
             Ui.Glyph(g, Icon ?? "\uE946", 18, Tint, ic);
 
-            Ui.Draw(g, Label, Ui.F(14.5f), Ui.Muted,
+            Ui.Draw(g, Label, Ui.RegularFont(14.5f), Ui.Muted,
                     new Rectangle(ic.Right + Ui.ToPixels(12), ic.Y, Width - ic.Right - Ui.ToPixels(12) - Pad, ic.Height),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
@@ -297,7 +297,7 @@ namespace MiveZa
                     new Rectangle(Pad, Ui.ToPixels(70), Width - Pad * 2, Ui.ToPixels(26)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
-            Ui.Draw(g, Sub, Ui.F(13.5f), Ui.Muted,
+            Ui.Draw(g, Sub, Ui.RegularFont(13.5f), Ui.Muted,
                     new Rectangle(Pad, Ui.ToPixels(96), Width - Pad * 2, Ui.ToPixels(22)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
@@ -380,7 +380,7 @@ namespace MiveZa
         {
             // The card is never shorter than the 44-pixel button, and the text wraps in the width
             // the button leaves free. PaintBody uses the same width.
-            return Math.Max(Ui.ToPixels(44), Ui.TextH(Paragraph, Ui.F(15), w - Button.PreferredWidth() - Ui.ToPixels(24)));
+            return Math.Max(Ui.ToPixels(44), Ui.TextH(Paragraph, Ui.RegularFont(15), w - Button.PreferredWidth() - Ui.ToPixels(24)));
         }
         protected override void OnResize(EventArgs e)
         {
@@ -393,8 +393,8 @@ namespace MiveZa
         protected override void PaintBody(Graphics g, Rectangle b)
         {
             int textW = b.Width - Button.PreferredWidth() - Ui.ToPixels(24);
-            int h = Ui.TextH(Paragraph, Ui.F(15), textW);
-            Ui.Draw(g, Paragraph, Ui.F(15), Ui.Muted,
+            int h = Ui.TextH(Paragraph, Ui.RegularFont(15), textW);
+            Ui.Draw(g, Paragraph, Ui.RegularFont(15), Ui.Muted,
                     new Rectangle(b.X, b.Y + (b.Height - h) / 2, textW, h + 2),
                     TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl
                     | TextFormatFlags.NoPrefix);

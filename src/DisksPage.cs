@@ -90,7 +90,7 @@ namespace MiveZa {
             if (life >= 0) {
                 Ui.Draw(g, life + " %", Ui.B(30), Ui.Text, new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.ToPixels(30), gauge, Ui.ToPixels(40)),
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-                Ui.Draw(g, Ui.L("vida restante", "life left", "vida restante"), Ui.F(13), Ui.Muted, new Rectangle(ring.X, ring.Y + gauge / 2 + Ui.ToPixels(8), gauge, Ui.ToPixels(20)),
+                Ui.Draw(g, Ui.L("vida restante", "life left", "vida restante"), Ui.RegularFont(13), Ui.Muted, new Rectangle(ring.X, ring.Y + gauge / 2 + Ui.ToPixels(8), gauge, Ui.ToPixels(20)),
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             } else {
                 Ui.Draw(g, v.Name, Ui.B(22), Ui.Kind(v.Kind)[2], new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.ToPixels(18), gauge, Ui.ToPixels(36)),
@@ -118,8 +118,8 @@ namespace MiveZa {
                 Kv k = rows[i];
                 // The label gets the left 60% and the value the right 60%, so they overlap in the
                 // middle; the value is right-aligned and cut with an ellipsis.
-                Ui.Draw(g, k.Label, Ui.F(15), Ui.Muted, new Rectangle(x, y, colW * 6 / 10, rowH));
-                Ui.Draw(g, k.Value, k.Strong ? Ui.B(15) : Ui.F(15), k.Color,
+                Ui.Draw(g, k.Label, Ui.RegularFont(15), Ui.Muted, new Rectangle(x, y, colW * 6 / 10, rowH));
+                Ui.Draw(g, k.Value, k.Strong ? Ui.B(15) : Ui.RegularFont(15), k.Color,
                     new Rectangle(x + (colW * 4 / 10), y, colW * 6 / 10, rowH),
                     TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                 g.DrawLine(divider, x, y + rowH - 1, x + colW, y + rowH - 1);

@@ -65,13 +65,13 @@ namespace MiveZa {
           var label = k.Label ?? KeyLayout.LayoutLabel(k.Id);
           float f = label.Length > 4 ? 11.5f : label.Length > 2 ? 12.5f : 15;
           // Font shrinks in proportion once a key is shorter than ToPixels(48), and is never enlarged.
-          Ui.Draw(g, label, Ui.F(f * Math.Min(1, r.Height / Ui.ToPixels(48))), ink, rr, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+          Ui.Draw(g, label, Ui.RegularFont(f * Math.Min(1, r.Height / Ui.ToPixels(48))), ink, rr, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         }
       }
 
       int y = b.Y + (int)(Unit(b.Width) * 6.4f) + Ui.ToPixels(14);
       if (Extras.Count > 0) {
-        Ui.Draw(g, Ui.L("Otras teclas detectadas", "Other keys detected", "Outras teclas detectadas"), Ui.F(13.5f), Ui.Muted,
+        Ui.Draw(g, Ui.L("Otras teclas detectadas", "Other keys detected", "Outras teclas detectadas"), Ui.RegularFont(13.5f), Ui.Muted,
           new Rectangle(b.X, y, b.Width, Ui.ToPixels(22)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         int x = b.X;
         foreach (var e in Extras) {
@@ -96,8 +96,8 @@ namespace MiveZa {
         using (var p = new Pen(border)) { p.DashStyle = DashStyle.Dash; using (var b = new SolidBrush(fill)) g.FillRectangle(b, r); g.DrawRectangle(p, r); }
       else
         Ui.FillRound(g, r, Ui.ToPixels(4), fill, border);
-      int tw = Ui.TextW(text, Ui.F(13.5f));
-      Ui.Draw(g, text, Ui.F(13.5f), Ui.Muted,
+      int tw = Ui.TextW(text, Ui.RegularFont(13.5f));
+      Ui.Draw(g, text, Ui.RegularFont(13.5f), Ui.Muted,
         new Rectangle(x + Ui.ToPixels(22), y, tw + Ui.ToPixels(4), Ui.ToPixels(26)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       // Width used includes the swatch, the text and a trailing ToPixels(22) gap before the next entry.
       return Ui.ToPixels(22) + tw + Ui.ToPixels(22);
@@ -126,11 +126,11 @@ namespace MiveZa {
     protected override int BodyHeight(int w) { return Ui.ToPixels(28) * 8; }
     protected override void PaintBody(Graphics g, Rectangle b) {
       int y = b.Y;
-      if (Lines.Count == 0) Ui.Draw(g, Ui.L("Presiona cualquier tecla…", "Press any key…", "Pressione qualquer tecla…"), Ui.F(15), Ui.Faint,
+      if (Lines.Count == 0) Ui.Draw(g, Ui.L("Presiona cualquier tecla…", "Press any key…", "Pressione qualquer tecla…"), Ui.RegularFont(15), Ui.Faint,
         new Rectangle(b.X, y, b.Width, Ui.ToPixels(28)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       // Only the first eight lines are drawn; the first is the most recent one in bold.
       for (int i = 0; i < Lines.Count && i < 8; i++) {
-        Ui.Draw(g, Lines[i], i == 0 ? Ui.B(14.5f) : Ui.F(14.5f), i == 0 ? Ui.Text : Ui.Muted,
+        Ui.Draw(g, Lines[i], i == 0 ? Ui.B(14.5f) : Ui.RegularFont(14.5f), i == 0 ? Ui.Text : Ui.Muted,
           new Rectangle(b.X, y, b.Width, Ui.ToPixels(28)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         y += Ui.ToPixels(28);
       }
@@ -151,7 +151,7 @@ namespace MiveZa {
     protected override void PaintBody(Graphics g, Rectangle b) {
       Ui.Draw(g, Tested + " / " + Total, Ui.B(36), Tested >= Total && Total > 0 ? Ui.Green : Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.ToPixels(50)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       string sub = Ui.L("teclas probadas", "keys tested", "teclas testadas") + (Extra > 0 ? "  ·  +" + Extra + Ui.L(" extra", " extra", " extra") : "");
-      Ui.Draw(g, sub, Ui.F(15), Ui.Muted, new Rectangle(b.X, b.Y + Ui.ToPixels(50), b.Width, Ui.ToPixels(24)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+      Ui.Draw(g, sub, Ui.RegularFont(15), Ui.Muted, new Rectangle(b.X, b.Y + Ui.ToPixels(50), b.Width, Ui.ToPixels(24)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       var bar = new Rectangle(b.X, b.Y + Ui.ToPixels(86), b.Width, Ui.ToPixels(10));
       Ui.FillRound(g, bar, Ui.ToPixels(5), Ui.Empty, Color.Empty);
       // The fill is at least as wide as the bar is high, so a small count still shows a round dot;
@@ -160,11 +160,11 @@ namespace MiveZa {
         Ui.FillRound(g, new Rectangle(bar.X, bar.Y, Math.Max(bar.Height, bar.Width * Math.Min(Tested, Total) / Total), bar.Height), Ui.ToPixels(5), Tested >= Total ? Ui.Green : Ui.Accent, Color.Empty);
       int y = b.Y + Ui.ToPixels(110);
       using (var pen = new Pen(Ui.Border)) {
-        Ui.Draw(g, Ui.L("Presionadas ahora", "Held now", "Pressionadas agora"), Ui.F(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        Ui.Draw(g, Ui.L("Presionadas ahora", "Held now", "Pressionadas agora"), Ui.RegularFont(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         Ui.Draw(g, Now.ToString(), Ui.B(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         g.DrawLine(pen, b.X, y + Ui.ToPixels(34), b.Right, y + Ui.ToPixels(34));
         y += Ui.ToPixels(35);
-        Ui.Draw(g, Ui.L("Máximo a la vez", "Max at once", "Máximo de uma vez"), Ui.F(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        Ui.Draw(g, Ui.L("Máximo a la vez", "Max at once", "Máximo de uma vez"), Ui.RegularFont(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         Ui.Draw(g, Max.ToString(), Ui.B(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       }
     }

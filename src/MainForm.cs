@@ -45,7 +45,7 @@ namespace MiveZa {
             Text = "MiveZa · " + AppName;
             AutoScaleMode = AutoScaleMode.None;
             BackColor = Ui.Bg;
-            Font = Ui.F(14);
+            Font = Ui.RegularFont(14);
             try { Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath); } catch { }
             StartPosition = FormStartPosition.CenterScreen;
             DoubleBuffered = true;

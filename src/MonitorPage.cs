@@ -19,7 +19,7 @@ namespace MiveZa
             if (s == null) return;
             Ui.Draw(g, float.IsNaN(s.Value) ? "—" : Ui.Num(s.Value) + " " + s.Unit, Ui.B(30), Ui.Text,
                 new Rectangle(b.X, b.Y, b.Width / 2, Ui.ToPixels(40)));
-            Ui.Draw(g, Ui.L("Máximo: ", "Peak: ", "Máximo: ") + Ui.Num(s.Max) + " " + s.Unit, Ui.F(14.5f), Ui.Muted,
+            Ui.Draw(g, Ui.L("Máximo: ", "Peak: ", "Máximo: ") + Ui.Num(s.Max) + " " + s.Unit, Ui.RegularFont(14.5f), Ui.Muted,
                 new Rectangle(b.X + b.Width / 2, b.Y, b.Width / 2, Ui.ToPixels(40)),
                 TextFormatFlags.Right | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             // Slots that hold no reading yet are gaps, so the line starts at the right edge.

@@ -80,8 +80,8 @@ namespace MiveZa {
             int kw = two ? b.Width - slotsW : b.Width;
             using (Pen divider = new Pen(Ui.Border))
             foreach (Kv k in Kv()) {
-                Ui.Draw(g, k.Label, Ui.F(15.5f), Ui.Muted, new Rectangle(kx, ky, kw / 2, Ui.ToPixels(35)));
-                Ui.Draw(g, k.Value, k.Strong ? Ui.B(15.5f) : Ui.F(15.5f), k.Color,
+                Ui.Draw(g, k.Label, Ui.RegularFont(15.5f), Ui.Muted, new Rectangle(kx, ky, kw / 2, Ui.ToPixels(35)));
+                Ui.Draw(g, k.Value, k.Strong ? Ui.B(15.5f) : Ui.RegularFont(15.5f), k.Color,
                     new Rectangle(kx + kw / 3, ky, kw - kw / 3, Ui.ToPixels(35)),
                     TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                 g.DrawLine(divider, kx, ky + Ui.ToPixels(35) - 1, kx + kw, ky + Ui.ToPixels(35) - 1);
@@ -152,7 +152,7 @@ namespace MiveZa {
             // Slot numbers shown are 1-based; the locator is added only when the module reports
             // one.
             Ui.Draw(g, Ui.L("Ranura ", "Slot ", "Slot ") + (i + 1) + (m != null && m.Locator != "" ? "  ·  " + m.Locator : ""),
-                Ui.F(13.5f), Ui.Muted, new Rectangle(tx, r.Y + Ui.ToPixels(4), tw, Ui.ToPixels(20)));
+                Ui.RegularFont(13.5f), Ui.Muted, new Rectangle(tx, r.Y + Ui.ToPixels(4), tw, Ui.ToPixels(20)));
             if (m == null) {
                 Ui.Draw(g, Ui.L("Disponible para ampliar", "Available for an upgrade", "Disponível para ampliar"),
                     Ui.B(15.5f), Ui.GreenText, new Rectangle(tx, r.Y + Ui.ToPixels(24), tw, Ui.ToPixels(24)));
@@ -160,7 +160,7 @@ namespace MiveZa {
                 string line1 = Ui.Gb(m.Bytes) + " " + HwInfo.MemTypeName(m.Type, m.Speed) + (m.Speed > 0 ? " · " + m.Speed + " MHz" : "");
                 if (m.Soldered) line1 += " · " + Ui.L("soldada", "soldered", "soldada");
                 Ui.Draw(g, line1, Ui.B(15.5f), Ui.Text, new Rectangle(tx, r.Y + Ui.ToPixels(24), tw, Ui.ToPixels(24)));
-                Ui.Draw(g, (m.Maker + "  " + m.Part).Trim(), Ui.F(13.5f), Ui.Muted,
+                Ui.Draw(g, (m.Maker + "  " + m.Part).Trim(), Ui.RegularFont(13.5f), Ui.Muted,
                     new Rectangle(tx, r.Y + Ui.ToPixels(46), tw, Ui.ToPixels(20)));
             }
         }

@@ -35,7 +35,7 @@ namespace MiveZa
                 phase = Last != null
                     ? (Last.Completed ? Ui.L("Completado", "Completed", "Concluído") : Ui.L("Detenido", "Stopped", "Interrompido"))
                     : Ui.L("Listo para empezar", "Ready to start", "Pronto para começar");
-            Ui.Draw(g, phase, Ui.F(15.5f), Ui.Text, new Rectangle(b.X, b.Y + Ui.ToPixels(62), b.Width, Ui.ToPixels(26)),
+            Ui.Draw(g, phase, Ui.RegularFont(15.5f), Ui.Text, new Rectangle(b.X, b.Y + Ui.ToPixels(62), b.Width, Ui.ToPixels(26)),
                 TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             Rectangle bar = new Rectangle(b.X, b.Y + Ui.ToPixels(100), b.Width, Ui.ToPixels(12));
             Ui.FillRound(g, bar, Ui.ToPixels(6), Ui.Empty, Color.Empty);
@@ -68,11 +68,11 @@ namespace MiveZa
             using (Pen pen = new Pen(Ui.Border))
                 foreach (var it in rows)
                 {
-                    Ui.Draw(g, it.Label, Ui.F(15.5f), Ui.Muted, new Rectangle(b.X, row, b.Width / 2, Ui.ToPixels(35)),
+                    Ui.Draw(g, it.Label, Ui.RegularFont(15.5f), Ui.Muted, new Rectangle(b.X, row, b.Width / 2, Ui.ToPixels(35)),
                         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                     // The value column starts at one third of the width and is right-aligned, so
                     // it overlaps the label area and long values are clipped with an ellipsis.
-                    Ui.Draw(g, it.Value, it.Strong ? Ui.B(15.5f) : Ui.F(15.5f), it.Color, new Rectangle(b.X + b.Width / 3, row, b.Width - b.Width / 3, Ui.ToPixels(35)),
+                    Ui.Draw(g, it.Value, it.Strong ? Ui.B(15.5f) : Ui.RegularFont(15.5f), it.Color, new Rectangle(b.X + b.Width / 3, row, b.Width - b.Width / 3, Ui.ToPixels(35)),
                         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.Right | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                     g.DrawLine(pen, b.X, row + Ui.ToPixels(35) - 1, b.Right, row + Ui.ToPixels(35) - 1);
                     row += Ui.ToPixels(35);
@@ -126,7 +126,7 @@ namespace MiveZa
         {
             foreach (ComboBox c in new[] { Amount, Passes })
             {
-                c.DropDownStyle = ComboBoxStyle.DropDownList; c.Font = Ui.F(15); c.FlatStyle = FlatStyle.System;
+                c.DropDownStyle = ComboBoxStyle.DropDownList; c.Font = Ui.RegularFont(15); c.FlatStyle = FlatStyle.System;
                 Controls.Add(c);
             }
             Start.Primary = true; Stop.Danger = true;

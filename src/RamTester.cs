@@ -201,7 +201,7 @@ namespace MiveZa {
         Ui.Draw(g, Ui.L("Cada celda es un bloque de 64 MB de memoria. Elige cuánto probar y presiona «Iniciar prueba».",
                         "Each cell is a 64 MB block of memory. Choose how much to test and press “Start test”.",
                         "Cada célula é um bloco de 64 MB de memória. Escolha quanto testar e pressione «Iniciar teste»."),
-                Ui.F(15), Ui.Muted, area, TextFormatFlags.NoPrefix | TextFormatFlags.TextBoxControl | TextFormatFlags.WordBreak);
+                Ui.RegularFont(15), Ui.Muted, area, TextFormatFlags.NoPrefix | TextFormatFlags.TextBoxControl | TextFormatFlags.WordBreak);
         return;
       }
       // Cells shrink one step at a time until every row fits the height. If nothing fits, the loop
@@ -237,8 +237,8 @@ namespace MiveZa {
     /// </summary>
     private static int Legend(Graphics g, int x, int y, Color c, String t) {
       using (SolidBrush br = new SolidBrush(c)) g.FillRectangle(br, x, y + Ui.ToPixels(5), Ui.ToPixels(15), Ui.ToPixels(15));
-      int w = Ui.TextW(t, Ui.F(14.5f));
-      Ui.Draw(g, t, Ui.F(14.5f), Ui.Text, new Rectangle(x + Ui.ToPixels(21), y, w + Ui.ToPixels(4), Ui.ToPixels(25)),
+      int w = Ui.TextW(t, Ui.RegularFont(14.5f));
+      Ui.Draw(g, t, Ui.RegularFont(14.5f), Ui.Text, new Rectangle(x + Ui.ToPixels(21), y, w + Ui.ToPixels(4), Ui.ToPixels(25)),
         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
       return w + Ui.ToPixels(42);
     }
