@@ -31,7 +31,7 @@ namespace MiveZa {
             Draw.Ring(g, ring, h < 0 ? 0 : h, Ui.Kind(v.Kind)[3], Ui.ToPixels(16));
             // The value is capped at 100% because the computed health can exceed it; unknown
             // health shows a dash.
-            Ui.Draw(g, h >= 0 ? Ui.Num(Math.Min(100, h)) + " %" : "—", Ui.B(40),
+            Ui.Draw(g, h >= 0 ? Ui.Num(Math.Min(100, h)) + " %" : "—", Ui.SemiboldFont(40),
                 Ui.Text, new Rectangle(ring.X, ring.Y + gd / 2 - Ui.ToPixels(38), gd, Ui.ToPixels(52)),
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             Ui.Draw(g, Ui.L("de salud", "health", "de saúde"), Ui.RegularFont(15), Ui.Muted,

@@ -39,7 +39,7 @@ namespace MiveZa
             // This must add up exactly like the drawing code in Advice: 18 above the title, 4
             // under it, 8 before each bullet line and 18 at the bottom. Changing one side without
             // the other clips the note or leaves a gap.
-            int h = Ui.ToPixels(18) + Ui.TextH(a.Title, Ui.B(17), w - Ui.ToPixels(64)) + Ui.ToPixels(4);
+            int h = Ui.ToPixels(18) + Ui.TextH(a.Title, Ui.SemiboldFont(17), w - Ui.ToPixels(64)) + Ui.ToPixels(4);
             foreach (string line in a.Lines)
                 h += Ui.ToPixels(8) + Ui.TextH(line, Ui.RegularFont(15), w - Ui.ToPixels(58));
             return h + Ui.ToPixels(18);
@@ -59,8 +59,8 @@ namespace MiveZa
 
             // Measured with the exact call used to draw, so the title never runs
             // into the first bullet.
-            int titleH = Ui.TextH(a.Title, Ui.B(17), r.Width - Ui.ToPixels(64));
-            Ui.Draw(g, a.Title, Ui.B(17), c[2],
+            int titleH = Ui.TextH(a.Title, Ui.SemiboldFont(17), r.Width - Ui.ToPixels(64));
+            Ui.Draw(g, a.Title, Ui.SemiboldFont(17), c[2],
                     new Rectangle(tx, r.Y + Ui.ToPixels(18), tw, titleH + 2),
                     TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl
                     | TextFormatFlags.NoPrefix);
@@ -250,7 +250,7 @@ namespace MiveZa
             // In the wide layout the text stops 16 short of the Copy button. In the narrow layout
             // the buttons sit lower down, so the text can run to the padding.
             int maxW = Width < Ui.ToPixels(860) ? Width - Pad : Copy.Left - Ui.ToPixels(16);
-            Ui.Draw(g, DeviceName, Ui.B(25), Ui.Text,
+            Ui.Draw(g, DeviceName, Ui.SemiboldFont(25), Ui.Text,
                     new Rectangle(tx, Ui.ToPixels(30), maxW - tx, Ui.ToPixels(38)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
@@ -293,7 +293,7 @@ namespace MiveZa
                     new Rectangle(ic.Right + Ui.ToPixels(12), ic.Y, Width - ic.Right - Ui.ToPixels(12) - Pad, ic.Height),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
-            Ui.Draw(g, Value, Ui.B(18), Ui.Text,
+            Ui.Draw(g, Value, Ui.SemiboldFont(18), Ui.Text,
                     new Rectangle(Pad, Ui.ToPixels(70), Width - Pad * 2, Ui.ToPixels(26)),
                     TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);

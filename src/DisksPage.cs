@@ -69,7 +69,7 @@ namespace MiveZa {
             DiskInfo d = Disk;
 
             // insignias del encabezado
-            int hx = Pad + Ui.ToPixels(40) + Ui.TextW(Title, Ui.B(19)) + Ui.ToPixels(14);
+            int hx = Pad + Ui.ToPixels(40) + Ui.TextW(Title, Ui.SemiboldFont(19)) + Ui.ToPixels(14);
             int hy = Ui.ToPixels(25);
             hx += Ui.Pill(g, Eval.DiskKind(d), hx, hy, Ui.AccentDark, Ui.AccentBg) + Ui.ToPixels(6);
             hx += Ui.Pill(g, Ui.Size(d.Size), hx, hy, Ui.Muted, Ui.Bg) + Ui.ToPixels(6);
@@ -88,12 +88,12 @@ namespace MiveZa {
             // so it still shows the verdict.
             Draw.Ring(g, ring, life >= 0 ? life : (v.Kind == 0 ? 100 : 0), rc, Ui.ToPixels(13));
             if (life >= 0) {
-                Ui.Draw(g, life + " %", Ui.B(30), Ui.Text, new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.ToPixels(30), gauge, Ui.ToPixels(40)),
+                Ui.Draw(g, life + " %", Ui.SemiboldFont(30), Ui.Text, new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.ToPixels(30), gauge, Ui.ToPixels(40)),
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                 Ui.Draw(g, Ui.L("vida restante", "life left", "vida restante"), Ui.RegularFont(13), Ui.Muted, new Rectangle(ring.X, ring.Y + gauge / 2 + Ui.ToPixels(8), gauge, Ui.ToPixels(20)),
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             } else {
-                Ui.Draw(g, v.Name, Ui.B(22), Ui.Kind(v.Kind)[2], new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.ToPixels(18), gauge, Ui.ToPixels(36)),
+                Ui.Draw(g, v.Name, Ui.SemiboldFont(22), Ui.Kind(v.Kind)[2], new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.ToPixels(18), gauge, Ui.ToPixels(36)),
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             }
 
@@ -119,7 +119,7 @@ namespace MiveZa {
                 // The label gets the left 60% and the value the right 60%, so they overlap in the
                 // middle; the value is right-aligned and cut with an ellipsis.
                 Ui.Draw(g, k.Label, Ui.RegularFont(15), Ui.Muted, new Rectangle(x, y, colW * 6 / 10, rowH));
-                Ui.Draw(g, k.Value, k.Strong ? Ui.B(15) : Ui.RegularFont(15), k.Color,
+                Ui.Draw(g, k.Value, k.Strong ? Ui.SemiboldFont(15) : Ui.RegularFont(15), k.Color,
                     new Rectangle(x + (colW * 4 / 10), y, colW * 6 / 10, rowH),
                     TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                 g.DrawLine(divider, x, y + rowH - 1, x + colW, y + rowH - 1);

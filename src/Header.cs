@@ -50,14 +50,14 @@ namespace MiveZa
         {
             Graphics g = e.Graphics;
             g.Clear(BackColor);
-            Ui.Draw(g, "MiveZa " + MainForm.AppName, Ui.B(28), Color.White,
+            Ui.Draw(g, "MiveZa " + MainForm.AppName, Ui.SemiboldFont(28), Color.White,
                 new Rectangle(Ui.ToPixels(28), 0, Width / 2, Height));
             for (int i = 0; i < Ui.LangCodes.Length; i++)
             {
                 Rectangle r = LangRect(i);
                 bool on = i == Ui.Lang;
                 Ui.FillRound(g, r, Ui.ToPixels(10), on ? Color.White : Ui.AccentDark, Color.Empty);
-                Ui.Draw(g, Ui.LangCodes[i].ToUpperInvariant(), Ui.B(15), on ? Ui.Accent : Color.White, r,
+                Ui.Draw(g, Ui.LangCodes[i].ToUpperInvariant(), Ui.SemiboldFont(15), on ? Ui.Accent : Color.White, r,
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             }
         }

@@ -76,7 +76,7 @@ namespace MiveZa {
         int x = b.X;
         foreach (var e in Extras) {
           bool down = Down.Contains(e.Key);
-          int w = Ui.TextW(e.Value, Ui.B(12.5f)) + Ui.ToPixels(18);
+          int w = Ui.TextW(e.Value, Ui.SemiboldFont(12.5f)) + Ui.ToPixels(18);
           // Extras that do not fit on one line are dropped, not wrapped.
           if (x + w > b.Right) break;
           x += Ui.Pill(g, e.Value, x, y + Ui.ToPixels(26), Color.White, down ? Ui.Accent : Ui.Green) + Ui.ToPixels(8);
@@ -130,7 +130,7 @@ namespace MiveZa {
         new Rectangle(b.X, y, b.Width, Ui.ToPixels(28)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       // Only the first eight lines are drawn; the first is the most recent one in bold.
       for (int i = 0; i < Lines.Count && i < 8; i++) {
-        Ui.Draw(g, Lines[i], i == 0 ? Ui.B(14.5f) : Ui.RegularFont(14.5f), i == 0 ? Ui.Text : Ui.Muted,
+        Ui.Draw(g, Lines[i], i == 0 ? Ui.SemiboldFont(14.5f) : Ui.RegularFont(14.5f), i == 0 ? Ui.Text : Ui.Muted,
           new Rectangle(b.X, y, b.Width, Ui.ToPixels(28)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         y += Ui.ToPixels(28);
       }
@@ -149,7 +149,7 @@ namespace MiveZa {
       Full.SetBounds(Pad + bw + Ui.ToPixels(10), Height - Ui.ToPixels(22) - Ui.ToPixels(44), bw, Ui.ToPixels(44));
     }
     protected override void PaintBody(Graphics g, Rectangle b) {
-      Ui.Draw(g, Tested + " / " + Total, Ui.B(36), Tested >= Total && Total > 0 ? Ui.Green : Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.ToPixels(50)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+      Ui.Draw(g, Tested + " / " + Total, Ui.SemiboldFont(36), Tested >= Total && Total > 0 ? Ui.Green : Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.ToPixels(50)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       string sub = Ui.L("teclas probadas", "keys tested", "teclas testadas") + (Extra > 0 ? "  ·  +" + Extra + Ui.L(" extra", " extra", " extra") : "");
       Ui.Draw(g, sub, Ui.RegularFont(15), Ui.Muted, new Rectangle(b.X, b.Y + Ui.ToPixels(50), b.Width, Ui.ToPixels(24)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       var bar = new Rectangle(b.X, b.Y + Ui.ToPixels(86), b.Width, Ui.ToPixels(10));
@@ -161,11 +161,11 @@ namespace MiveZa {
       int y = b.Y + Ui.ToPixels(110);
       using (var pen = new Pen(Ui.Border)) {
         Ui.Draw(g, Ui.L("Presionadas ahora", "Held now", "Pressionadas agora"), Ui.RegularFont(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
-        Ui.Draw(g, Now.ToString(), Ui.B(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        Ui.Draw(g, Now.ToString(), Ui.SemiboldFont(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         g.DrawLine(pen, b.X, y + Ui.ToPixels(34), b.Right, y + Ui.ToPixels(34));
         y += Ui.ToPixels(35);
         Ui.Draw(g, Ui.L("Máximo a la vez", "Max at once", "Máximo de uma vez"), Ui.RegularFont(15), Ui.Muted, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
-        Ui.Draw(g, Max.ToString(), Ui.B(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+        Ui.Draw(g, Max.ToString(), Ui.SemiboldFont(15), Ui.Text, new Rectangle(b.X, y, b.Width, Ui.ToPixels(34)), TextFormatFlags.VerticalCenter | TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
       }
     }
   }

@@ -17,7 +17,7 @@ namespace MiveZa
         {
             Sensor s = Sensor;
             if (s == null) return;
-            Ui.Draw(g, float.IsNaN(s.Value) ? "—" : Ui.Num(s.Value) + " " + s.Unit, Ui.B(30), Ui.Text,
+            Ui.Draw(g, float.IsNaN(s.Value) ? "—" : Ui.Num(s.Value) + " " + s.Unit, Ui.SemiboldFont(30), Ui.Text,
                 new Rectangle(b.X, b.Y, b.Width / 2, Ui.ToPixels(40)));
             Ui.Draw(g, Ui.L("Máximo: ", "Peak: ", "Máximo: ") + Ui.Num(s.Max) + " " + s.Unit, Ui.RegularFont(14.5f), Ui.Muted,
                 new Rectangle(b.X + b.Width / 2, b.Y, b.Width / 2, Ui.ToPixels(40)),

@@ -40,7 +40,7 @@ namespace MiveZa
                 bool on = i == selected;
                 if (on) Ui.FillRound(g, r, Ui.ToPixels(10), Ui.AccentBg, Color.Empty);
                 Ui.Glyph(g, pages[i].Glyph, 17, on ? Ui.Accent : Ui.Muted, new Rectangle(r.X + Ui.ToPixels(8), r.Y, Ui.ToPixels(32), r.Height));
-                Ui.Draw(g, pages[i].Caption, on ? Ui.B(15.5f) : Ui.RegularFont(15.5f), on ? Ui.AccentDark : Ui.Text,
+                Ui.Draw(g, pages[i].Caption, on ? Ui.SemiboldFont(15.5f) : Ui.RegularFont(15.5f), on ? Ui.AccentDark : Ui.Text,
                     new Rectangle(r.X + Ui.ToPixels(48), r.Y, r.Width - Ui.ToPixels(52), r.Height));
             }
         }

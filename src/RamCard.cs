@@ -81,7 +81,7 @@ namespace MiveZa {
             using (Pen divider = new Pen(Ui.Border))
             foreach (Kv k in Kv()) {
                 Ui.Draw(g, k.Label, Ui.RegularFont(15.5f), Ui.Muted, new Rectangle(kx, ky, kw / 2, Ui.ToPixels(35)));
-                Ui.Draw(g, k.Value, k.Strong ? Ui.B(15.5f) : Ui.RegularFont(15.5f), k.Color,
+                Ui.Draw(g, k.Value, k.Strong ? Ui.SemiboldFont(15.5f) : Ui.RegularFont(15.5f), k.Color,
                     new Rectangle(kx + kw / 3, ky, kw - kw / 3, Ui.ToPixels(35)),
                     TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                 g.DrawLine(divider, kx, ky + Ui.ToPixels(35) - 1, kx + kw, ky + Ui.ToPixels(35) - 1);
@@ -106,7 +106,7 @@ namespace MiveZa {
                     using (SolidBrush b = new SolidBrush(Ui.Bg)) g.FillPath(b, gp);
                     g.DrawPath(dash, gp);
                 }
-                Ui.Draw(g, Ui.L("LIBRE", "FREE", "LIVRE"), Ui.B(14), Ui.Green, area,
+                Ui.Draw(g, Ui.L("LIBRE", "FREE", "LIVRE"), Ui.SemiboldFont(14), Ui.Green, area,
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             } else {
                 // la tira: placa + chips + muesca
@@ -155,11 +155,11 @@ namespace MiveZa {
                 Ui.RegularFont(13.5f), Ui.Muted, new Rectangle(tx, r.Y + Ui.ToPixels(4), tw, Ui.ToPixels(20)));
             if (m == null) {
                 Ui.Draw(g, Ui.L("Disponible para ampliar", "Available for an upgrade", "Disponível para ampliar"),
-                    Ui.B(15.5f), Ui.GreenText, new Rectangle(tx, r.Y + Ui.ToPixels(24), tw, Ui.ToPixels(24)));
+                    Ui.SemiboldFont(15.5f), Ui.GreenText, new Rectangle(tx, r.Y + Ui.ToPixels(24), tw, Ui.ToPixels(24)));
             } else {
                 string line1 = Ui.Gb(m.Bytes) + " " + HwInfo.MemTypeName(m.Type, m.Speed) + (m.Speed > 0 ? " · " + m.Speed + " MHz" : "");
                 if (m.Soldered) line1 += " · " + Ui.L("soldada", "soldered", "soldada");
-                Ui.Draw(g, line1, Ui.B(15.5f), Ui.Text, new Rectangle(tx, r.Y + Ui.ToPixels(24), tw, Ui.ToPixels(24)));
+                Ui.Draw(g, line1, Ui.SemiboldFont(15.5f), Ui.Text, new Rectangle(tx, r.Y + Ui.ToPixels(24), tw, Ui.ToPixels(24)));
                 Ui.Draw(g, (m.Maker + "  " + m.Part).Trim(), Ui.RegularFont(13.5f), Ui.Muted,
                     new Rectangle(tx, r.Y + Ui.ToPixels(46), tw, Ui.ToPixels(20)));
             }

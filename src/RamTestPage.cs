@@ -23,7 +23,7 @@ namespace MiveZa
             // tester or Total is zero.
             double pct = T != null && T.Total > 0 ? Math.Min(100, T.Done * 100.0 / T.Total) : 0;
             bool run = T != null && T.Running;
-            Ui.Draw(g, Ui.Num(pct, 0) + "%", Ui.B(44), Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.ToPixels(60)),
+            Ui.Draw(g, Ui.Num(pct, 0) + "%", Ui.SemiboldFont(44), Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.ToPixels(60)),
                 TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             string phase;
             if (run)
@@ -72,7 +72,7 @@ namespace MiveZa
                         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                     // The value column starts at one third of the width and is right-aligned, so
                     // it overlaps the label area and long values are clipped with an ellipsis.
-                    Ui.Draw(g, it.Value, it.Strong ? Ui.B(15.5f) : Ui.RegularFont(15.5f), it.Color, new Rectangle(b.X + b.Width / 3, row, b.Width - b.Width / 3, Ui.ToPixels(35)),
+                    Ui.Draw(g, it.Value, it.Strong ? Ui.SemiboldFont(15.5f) : Ui.RegularFont(15.5f), it.Color, new Rectangle(b.X + b.Width / 3, row, b.Width - b.Width / 3, Ui.ToPixels(35)),
                         TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.Right | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                     g.DrawLine(pen, b.X, row + Ui.ToPixels(35) - 1, b.Right, row + Ui.ToPixels(35) - 1);
                     row += Ui.ToPixels(35);
