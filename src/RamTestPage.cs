@@ -9,7 +9,7 @@ namespace MiveZa
 {
     internal class RamProgress : Card
     {
-        public RamTester T;
+        public RamTester Tester;
         public RamTestResult Last;
 
         /// <summary>
@@ -21,16 +21,16 @@ namespace MiveZa
         {
             // Percent is capped at 100 in case Done runs past Total, and stays 0 when there is no
             // tester or Total is zero.
-            double pct = T != null && T.Total > 0 ? Math.Min(100, T.Done * 100.0 / T.Total) : 0;
-            bool run = T != null && T.Running;
+            double pct = Tester != null && Tester.Total > 0 ? Math.Min(100, Tester.Done * 100.0 / Tester.Total) : 0;
+            bool run = Tester != null && Tester.Running;
             Ui.Draw(g, Ui.Num(pct, 0) + "%", Ui.SemiboldFont(44), Ui.Accent, new Rectangle(b.X, b.Y, b.Width, Ui.ToPixels(60)),
                 TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             string phase;
             if (run)
-                phase = T.Phase == 0 ? Ui.L("Reservando memoria…", "Reserving memory…", "Reservando memória…")
-                    : Ui.L("Pasada ", "Pass ", "Passada ") + (T.Pass + 1) + Ui.L(" de ", " of ", " de ") + T.Passes + " · " +
-                      (T.Phase == 1 ? Ui.L("Escribiendo", "Writing", "Gravando") : Ui.L("Verificando", "Verifying", "Verificando")) +
-                      " (" + RamTester.PatternName(T.Pass) + ")";
+                phase = Tester.Phase == 0 ? Ui.L("Reservando memoria…", "Reserving memory…", "Reservando memória…")
+                    : Ui.L("Pasada ", "Pass ", "Passada ") + (Tester.Pass + 1) + Ui.L(" de ", " of ", " de ") + Tester.Passes + " · " +
+                      (Tester.Phase == 1 ? Ui.L("Escribiendo", "Writing", "Gravando") : Ui.L("Verificando", "Verifying", "Verificando")) +
+                      " (" + RamTester.PatternName(Tester.Pass) + ")";
             else
                 phase = Last != null
                     ? (Last.Completed ? Ui.L("Completado", "Completed", "Concluído") : Ui.L("Detenido", "Stopped", "Interrompido"))
@@ -44,16 +44,16 @@ namespace MiveZa
             if (pct > 0)
                 Ui.FillRound(g, new Rectangle(bar.X, bar.Y, Math.Max(bar.Height, (int)(bar.Width * pct / 100)), bar.Height), Ui.ToPixels(6), Ui.Accent, Color.Empty);
 
-            double secs = T != null ? T.Clock.Elapsed.TotalSeconds : 0;
+            double secs = Tester != null ? Tester.Clock.Elapsed.TotalSeconds : 0;
             // Speed is held back until half a second has passed, so the first ticks don't show a
             // huge rate from a tiny elapsed time.
-            double rate = secs > 0.5 ? T.Done / secs : 0;
+            double rate = secs > 0.5 ? Tester.Done / secs : 0;
             // Each map cell stands for 64 MB (67108864 bytes), so the tested size is the cell
             // count times that; 32 cells give 2 GB.
-            long memTested = T != null ? T.State.Length * RamTester.Chunk : 0;
+            long memTested = Tester != null ? Tester.State.Length * RamTester.Chunk : 0;
             // Errors is read with Interlocked because the test thread may be updating the 64-bit
             // counter while the UI paints.
-            long errs = T != null ? Interlocked.Read(ref T.Errors) : 0;
+            long errs = Tester != null ? Interlocked.Read(ref Tester.Errors) : 0;
             List<Kv> rows = new List<Kv>();
             rows.Add(new Kv(Ui.L("Memoria a probar", "Memory under test", "Memória em teste"), memTested > 0 ? Ui.Size(memTested) : "—"));
             rows.Add(new Kv(Ui.L("Memoria total", "Total memory", "Memória total"), Ui.Size(Native.Memory().ullTotalPhys)));
@@ -62,7 +62,7 @@ namespace MiveZa
             rows.Add(new Kv(Ui.L("Tiempo", "Time", "Tempo"), secs > 0 ? Ui.Time(secs) : "—"));
             // Time left assumes the remaining work runs at the average rate so far; with Done = 3
             // GB, Total = 8 GB and 100 MB/s it shows about 51 seconds.
-            rows.Add(new Kv(Ui.L("Restante (aprox.)", "Remaining (approx.)", "Restante (aprox.)"), run && rate > 0 ? Ui.Time((T.Total - T.Done) / rate) : "—"));
+            rows.Add(new Kv(Ui.L("Restante (aprox.)", "Remaining (approx.)", "Restante (aprox.)"), run && rate > 0 ? Ui.Time((Tester.Total - Tester.Done) / rate) : "—"));
 
             int row = b.Y + Ui.ToPixels(140);
             using (Pen pen = new Pen(Ui.Border))
@@ -244,7 +244,7 @@ namespace MiveZa
             tester.Finished += delegate { Main.RunOnUiThread(Finished); };
             // The old result is cleared so the progress card shows the live run rather than the
             // last verdict.
-            map.T = tester; progress.T = tester; progress.Last = null;
+            map.Tester = tester; progress.Tester = tester; progress.Last = null;
             tester.Start();
             timer.Start();
             // Rebuild refreshes the cell count in the map subtitle and disables the start button

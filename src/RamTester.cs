@@ -181,7 +181,7 @@ namespace MiveZa {
 
   // mapa de celdas: cada celda es un bloque de 64 MB
   internal class CellMap : Card {
-    public RamTester T;
+    public RamTester Tester;
     public static readonly Color Written = Color.FromArgb(199, 210, 254);
 
     protected override int BodyHeight(int w) { return Ui.ToPixels(30) + Ui.ToPixels(330); }
@@ -195,7 +195,7 @@ namespace MiveZa {
       Legend(g, lx, b.Y, Ui.Amber, Ui.L("En proceso", "In progress", "Em andamento"));
 
       Rectangle area = new Rectangle(b.X, b.Y + Ui.ToPixels(36), b.Width, b.Height - Ui.ToPixels(36));
-      byte[] st = (T == null) ? new byte[0] : T.State;
+      byte[] st = (Tester == null) ? new byte[0] : Tester.State;
       int n = st.Length;
       if (n == 0) {
         Ui.Draw(g, Ui.L("Cada celda es un bloque de 64 MB de memoria. Elige cuánto probar y presiona «Iniciar prueba».",
