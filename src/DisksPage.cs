@@ -86,7 +86,7 @@ namespace MiveZa {
             Color rc = Ui.Kind(v.Kind)[3];
             // With no life figure the ring is full when the verdict kind is 0 and empty otherwise,
             // so it still shows the verdict.
-            Draw.Ring(g, ring, life >= 0 ? life : (v.Kind == 0 ? 100 : 0), rc, Ui.ToPixels(13));
+            Draw.Ring(g, ring, life >= 0 ? life : (v.Kind == Ui.OK ? 100 : 0), rc, Ui.ToPixels(13));
             if (life >= 0) {
                 Ui.Draw(g, life + " %", Ui.SemiboldFont(30), Ui.Text, new Rectangle(ring.X, ring.Y + gauge / 2 - Ui.ToPixels(30), gauge, Ui.ToPixels(40)),
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);

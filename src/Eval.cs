@@ -54,7 +54,7 @@ namespace MiveZa {
                      || d.Pending > 0 || d.Uncorrectable > 0
                      || d.Reallocated >= 50;
             if (malo)
-                return new Check(2, L("Malo", "Bad", "Ruim"),
+                return new Check(Ui.Alert, L("Malo", "Bad", "Ruim"),
                     L("El disco muestra fallas o se gastó. Respalda los datos cuanto antes y reemplázalo.",
                       "The disk shows failures or is worn out. Back up your data as soon as possible and replace it.",
                       "O disco apresenta falhas ou se desgastou. Faça backup dos dados o quanto antes e substitua-o."));
@@ -74,7 +74,7 @@ namespace MiveZa {
                 if (d.Temp >= 70) msg += L("Está muy caliente. ", "It's running very hot. ", "Está muito quente. ");
                 if (d.Reallocated > 0) msg += L("Tiene sectores reasignados. ", "It has reallocated sectors. ", "Tem setores realocados. ");
                 if (d.Used >= 80) msg += L("Le queda poca vida útil. ", "Little lifespan left. ", "Resta pouca vida útil. ");
-                return new Check(1, L("Precaución", "Caution", "Atenção"),
+                return new Check(Ui.Warn, L("Precaución", "Caution", "Atenção"),
                     msg + L("Funciona, pero conviene respaldar y vigilarlo.",
                             "It works, but back up and keep an eye on it.",
                             "Funciona, mas convém fazer backup e acompanhá-lo."));
@@ -82,11 +82,11 @@ namespace MiveZa {
             // Without SMART data the "good" verdict rests only on the Windows health status, and
             // the message says so.
             if (!d.Smart)
-                return new Check(0, L("Bueno", "Good", "Bom"),
+                return new Check(Ui.OK, L("Bueno", "Good", "Bom"),
                     L("Windows lo reporta saludable. Este disco no entrega datos SMART sin permisos de administrador.",
                       "Windows reports it healthy. This disk doesn't share SMART data without admin rights.",
                       "O Windows o informa como saudável. Este disco não fornece dados SMART sem permissões de administrador."));
-            return new Check(0, L("Bueno", "Good", "Bom"),
+            return new Check(Ui.OK, L("Bueno", "Good", "Bom"),
                 L("Sin errores y con vida útil de sobra.", "No errors and plenty of lifespan left.", "Sem erros e com vida útil de sobra."));
         }
 
@@ -111,15 +111,15 @@ namespace MiveZa {
             // % shows as "100 %" and rates good.
             var pct = Ui.Num(Math.Min(h, 100), 0) + " %";
             if (h >= 80)
-                return new Check(0, L("Batería en buen estado", "Battery in good shape", "Bateria em bom estado"),
+                return new Check(Ui.OK, L("Batería en buen estado", "Battery in good shape", "Bateria em bom estado"),
                     L("Conserva el " + pct + " de su capacidad original.", "It keeps " + pct + " of its original capacity.",
                       "Mantém " + pct + " da capacidade original."));
             if (h >= 60)
-                return new Check(1, L("Desgaste moderado", "Moderate wear", "Desgaste moderado"),
+                return new Check(Ui.Warn, L("Desgaste moderado", "Moderate wear", "Desgaste moderado"),
                     L("Conserva el " + pct + " de su capacidad: dura menos que nueva, pero aún sirve.",
                       "It keeps " + pct + " of its capacity: shorter runtime than new, but still usable.",
                       "Mantém " + pct + " da capacidade: dura menos que nova, mas ainda serve."));
-            return new Check(2, L("Desgaste alto", "Heavy wear", "Desgaste alto"),
+            return new Check(Ui.Alert, L("Desgaste alto", "Heavy wear", "Desgaste alto"),
                 L("Solo conserva el " + pct + " de su capacidad. Conviene reemplazarla.",
                   "It only keeps " + pct + " of its capacity. Consider replacing it.",
                   "Mantém só " + pct + " da capacidade. Convém substituí-la."));
@@ -145,14 +145,14 @@ namespace MiveZa {
 
             // Kind follows the Check scale used in this file: 0 good, 1 caution, 3 no data.
             if (maxSys > 0 && total >= maxSys) {
-                a.Kind = 1;
+                a.Kind = Ui.Warn;
                 a.Title = L("Ya tiene el máximo: " + Ui.Gb(maxSys), "Already at the maximum: " + Ui.Gb(maxSys),
                                                                     "Já está no máximo: " + Ui.Gb(maxSys));
                 a.Lines.Add(L("La placa informa que admite hasta " + Ui.Gb(maxSys) + " y ya están instalados.",
                               "The board reports up to " + Ui.Gb(maxSys) + " and it's already installed.",
                               "A placa informa até " + Ui.Gb(maxSys) + " e já estão instalados."));
             } else if (maxSys > 0) {
-                a.Kind = 0;
+                a.Kind = Ui.OK;
                 a.Title = L("Se puede ampliar hasta " + Ui.Gb(maxSys), "Can be upgraded up to " + Ui.Gb(maxSys),
                                                                        "Pode ser ampliada até " + Ui.Gb(maxSys));
             } else {
@@ -228,7 +228,7 @@ namespace MiveZa {
             // Media is checked before bus, so a mechanical disk is reported as HDD whatever its
             // bus.
             if (boot.Media == 3) {
-                a.Kind = 1;
+                a.Kind = Ui.Warn;
                 a.Title = L("Windows está en un disco mecánico (HDD)", "Windows is on a hard drive (HDD)", "O Windows está em um disco mecânico (HDD)");
                 a.Lines.Add(L("Cambiarlo por un SSD es la mejora que más se nota: arranque y programas varias veces más rápidos.",
                               "Swapping it for an SSD is the most noticeable upgrade: boot and apps several times faster.",
@@ -237,10 +237,10 @@ namespace MiveZa {
                               "A 2.5\" SATA SSD of the same size or larger works, and the current disk can be cloned.",
                               "Serve um SSD SATA de 2,5\" do mesmo tamanho ou maior, e dá para clonar o disco atual."));
             } else if (boot.Bus == 17) {
-                a.Kind = 0;
+                a.Kind = Ui.OK;
                 a.Title = L("Windows está en un SSD NVMe: lo más rápido", "Windows is on an NVMe SSD: the fastest option", "O Windows está em um SSD NVMe: o mais rápido");
             } else if (boot.Media == 4) {
-                a.Kind = 0;
+                a.Kind = Ui.OK;
                 a.Title = L("Windows está en un SSD SATA", "Windows is on a SATA SSD", "O Windows está em um SSD SATA");
                 a.Lines.Add(L("Si la placa tiene ranura M.2 NVMe, un SSD NVMe es de 3 a 6 veces más rápido en copias de archivos.",
                               "If the board has an M.2 NVMe slot, an NVMe SSD is 3 to 6 times faster for file copies.",
@@ -265,7 +265,7 @@ namespace MiveZa {
                 if (libre < 15) {
                     // Raises good or no-data to caution but never lowers a more severe Kind
                     // already set.
-                    if (a.Kind == 0 || a.Kind == 3) a.Kind = 1;
+                    if (a.Kind == Ui.OK || a.Kind == 3) a.Kind = Ui.Warn;
                     a.Lines.Add(L("A C: le queda poco espacio (" + Ui.Size(drv.TotalFreeSpace) + " libres). Con menos del 15 % libre Windows se pone lento.",
                                   "C: is running low on space (" + Ui.Size(drv.TotalFreeSpace) + " free). Below 15 % free Windows gets slow.",
                                   "O C: está com pouco espaço (" + Ui.Size(drv.TotalFreeSpace) + " livres). Com menos de 15 % livre o Windows fica lento."));
@@ -315,7 +315,7 @@ namespace MiveZa {
             // Called with the upper-cased name, since the prefix and Contains checks are
             // case-sensitive.
             string familias = SocketFamilies(sock);
-            a.Kind = 0;
+            a.Kind = Ui.OK;
             a.Title = familias != "" ? L("Socket ", "Socket ", "Soquete ") + s.CpuSocket : L("Procesador intercambiable", "Replaceable processor", "Processador substituível");
             if (familias != "") a.Lines.Add(L("Admite: ", "Supports: ", "Aceita: ") + familias + ".");
             a.Lines.Add(L("Antes de comprar revisa la lista de procesadores compatibles de la placa (" + (s.BoardMaker + " " + s.Board).Trim() + ") y actualiza la BIOS.",
@@ -354,7 +354,7 @@ namespace MiveZa {
             }
             // Name matching is case-insensitive; any slot named PCIe, x16 or PEG counts.
             bool pcie = s.Slots.Any(x => x.Name.ToUpperInvariant().Contains("PCIE") || x.Name.ToUpperInvariant().Contains("X16") || x.Name.ToUpperInvariant().Contains("PEG"));
-            a.Kind = 0;
+            a.Kind = Ui.OK;
             a.Title = L("Admite tarjeta gráfica dedicada", "Supports a dedicated graphics card", "Aceita placa de vídeo dedicada");
             a.Lines.Add(pcie
                 ? L("Se detectó una ranura PCIe. Revisa que la fuente tenga la potencia y los conectores que pide la tarjeta.",
@@ -373,36 +373,36 @@ namespace MiveZa {
             // (caution).
             int cpu = HwInfo.CpuWin11(s.CpuName);
             // compatibilidad de procesador según la lista de Microsoft
-            l.Add(new Check(cpu == 1 ? 0 : cpu == 0 ? 2 : 1,
+            l.Add(new Check(cpu == 1 ? Ui.OK : cpu == 0 ? Ui.Alert : Ui.Warn,
                 L("Procesador compatible", "Supported processor", "Processador compatível"),
                 cpu == 1 ? L("En la lista de Microsoft", "On Microsoft's list", "Na lista da Microsoft")
                 : cpu == 0 ? L("Generación anterior a la exigida", "Older than required", "Geração anterior à exigida")
                 : L("No se pudo verificar", "Couldn't verify", "Não foi possível verificar")));
-            l.Add(new Check(s.Cores >= 2 && s.MaxMhz >= 1000 ? 0 : 2,
+            l.Add(new Check(s.Cores >= 2 && s.MaxMhz >= 1000 ? Ui.OK : Ui.Alert,
                 L("2 núcleos o más, 1 GHz", "2+ cores, 1 GHz", "2 núcleos ou mais, 1 GHz"),
                 s.Cores + L(" núcleos", " cores", " núcleos") + " · " + Ui.Num(s.MaxMhz / 1000.0, 1) + " GHz"));
             // The threshold is below 4096 MiB, so 4 GB machines that report less usable memory
             // (firmware or graphics reservations) still pass.
-            l.Add(new Check(s.RamTotal >= 3796L * 1024 * 1024 ? 0 : 2,
+            l.Add(new Check(s.RamTotal >= 3796L * 1024 * 1024 ? Ui.OK : Ui.Alert,
                 L("4 GB de RAM o más", "4 GB RAM or more", "4 GB de RAM ou mais"), Ui.Gb(s.RamTotal)));
             long dsk = s.SystemDisk == null ? 0 : s.SystemDisk.Size;
             // 64 GB in decimal bytes, matching how the disk size is reported; no system disk
             // counts as 0 and fails.
-            l.Add(new Check(dsk >= 64L * 1000 * 1000 * 1000 ? 0 : 2,
+            l.Add(new Check(dsk >= 64L * 1000 * 1000 * 1000 ? Ui.OK : Ui.Alert,
                 L("Disco de 64 GB o más", "64 GB disk or more", "Disco de 64 GB ou mais"),
                 dsk > 0 ? Ui.Size(dsk) : "—"));
-            l.Add(new Check(s.Uefi ? 0 : 2, L("Firmware UEFI", "UEFI firmware", "Firmware UEFI"),
+            l.Add(new Check(s.Uefi ? Ui.OK : Ui.Alert, L("Firmware UEFI", "UEFI firmware", "Firmware UEFI"),
                 s.Uefi ? "UEFI" : L("BIOS heredado (Legacy)", "Legacy BIOS", "BIOS legado (Legacy)")));
             // With UEFI, Secure Boot off is only caution because it can be turned on; without UEFI
             // it is a hard failure.
-            l.Add(new Check(s.SecureBoot == 1 ? 0 : s.Uefi ? 1 : 2,
+            l.Add(new Check(s.SecureBoot == 1 ? Ui.OK : s.Uefi ? Ui.Warn : Ui.Alert,
                 L("Arranque seguro", "Secure Boot", "Inicialização segura"),
                 s.SecureBoot == 1 ? L("Activado", "On", "Ativado")
                 : s.Uefi ? L("Desactivado (se activa en la BIOS)", "Off (enable it in the BIOS)", "Desativado (ative na BIOS)")
                 : L("Requiere UEFI", "Needs UEFI", "Requer UEFI")));
             // Tpm codes: 2 is TPM 2.0, 1 is TPM 1.2, 0 not found (both fail), anything else
             // unknown (caution).
-            l.Add(new Check(s.Tpm == 2 ? 0 : s.Tpm == 1 ? 2 : s.Tpm == 0 ? 2 : 1,
+            l.Add(new Check(s.Tpm == 2 ? Ui.OK : s.Tpm == 1 ? Ui.Alert : s.Tpm == 0 ? Ui.Alert : Ui.Warn,
                 "TPM 2.0",
                 s.Tpm == 2 ? L("Presente", "Present", "Presente")
                 : s.Tpm == 1 ? L("Solo TPM 1.2", "Only TPM 1.2", "Só TPM 1.2")
@@ -416,20 +416,20 @@ namespace MiveZa {
         /// compatible" verdict.
         /// </summary>
         public static Check Win11Verdict(SysInfo s, List<Check> l) {
-            bool hayDuro = l.Any(c => c.Kind == 2);
-            bool hayDatos = l.Any(c => c.Kind == 1);
+            bool hayDuro = l.Any(c => c.Kind == Ui.Alert);
+            bool hayDatos = l.Any(c => c.Kind == Ui.Warn);
             // A PC already on Windows 11 still gets the failure verdict if any requirement fails,
             // with a note that it is unsupported.
             if (s.IsWin11 && !hayDuro)
-                return new Check(0, L("Ya tiene Windows 11", "Already running Windows 11", "Já tem Windows 11"), "");
+                return new Check(Ui.OK, L("Ya tiene Windows 11", "Already running Windows 11", "Já tem Windows 11"), "");
             if (hayDuro)
-                return new Check(2, L("No cumple los requisitos de Windows 11", "Doesn't meet Windows 11 requirements", "Não cumpre os requisitos do Windows 11"),
+                return new Check(Ui.Alert, L("No cumple los requisitos de Windows 11", "Doesn't meet Windows 11 requirements", "Não cumpre os requisitos do Windows 11"),
                     s.IsWin11 ? L("Tiene Windows 11 instalado igual, pero Microsoft no lo admite oficialmente en este equipo.",
                                   "Windows 11 is installed anyway, but Microsoft doesn't officially support it on this PC.",
                                   "O Windows 11 está instalado mesmo assim, mas a Microsoft não o suporta oficialmente neste PC.") : "");
             if (hayDatos)
-                return new Check(1, L("Probablemente compatible con Windows 11", "Probably compatible with Windows 11", "Provavelmente compatível com o Windows 11"), "");
-            return new Check(0, L("Compatible con Windows 11", "Compatible with Windows 11", "Compatível com o Windows 11"), "");
+                return new Check(Ui.Warn, L("Probablemente compatible con Windows 11", "Probably compatible with Windows 11", "Provavelmente compatível com o Windows 11"), "");
+            return new Check(Ui.OK, L("Compatible con Windows 11", "Compatible with Windows 11", "Compatível com o Windows 11"), "");
         }
 
         // ---------- estados de Windows ----------

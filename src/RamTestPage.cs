@@ -85,21 +85,21 @@ namespace MiveZa
             string title, text;
             if (run)
             {
-                level = errs > 0 ? 2 : 1;
+                level = errs > 0 ? Ui.Alert : Ui.Warn;
                 title = errs > 0 ? Ui.L("Se encontraron errores", "Errors found", "Foram encontrados erros") : Ui.L("Prueba en curso…", "Test running…", "Teste em andamento…");
                 text = Ui.L("El equipo puede ponerse lento mientras dura. No abras programas pesados.",
                     "The PC may feel slow meanwhile. Avoid heavy apps.", "O computador pode ficar lento enquanto isso. Evite programas pesados.");
             }
             else if (Last != null && Last.Errors > 0)
             {
-                level = 2;
+                level = Ui.Alert;
                 title = Ui.L("La RAM tiene errores", "The RAM has errors", "A RAM tem erros");
                 text = Ui.L("Algún módulo está fallando. Prueba con un módulo a la vez para encontrar cuál.",
                     "A module is failing. Test one module at a time to find which.", "Algum módulo está falhando. Teste um módulo por vez para descobrir qual.");
             }
             else if (Last != null && Last.Completed)
             {
-                level = 0;
+                level = Ui.OK;
                 title = Ui.L("Sin errores", "No errors", "Sem erros");
                 text = Ui.L("La memoria probada respondió bien en todas las pasadas.",
                     "The tested memory passed every pass.", "A memória testada respondeu bem em todas as passadas.");

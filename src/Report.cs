@@ -43,7 +43,7 @@ namespace MiveZa
         /// Kind 0, 1 and 2 map to the ok, warn and bad styles; any other value gives no class.
         /// Box() instead uses kind directly as k0..k3, where k3 is the neutral blue box.
         /// </summary>
-        static string Cls(int kind) { return kind == 2 ? "bad" : kind == 1 ? "warn" : kind == 0 ? "ok" : ""; }
+        static string Cls(int kind) { return kind == Ui.Alert ? "bad" : kind == Ui.Warn ? "warn" : kind == Ui.OK ? "ok" : ""; }
 
         static void Table(StringBuilder sb, List<string[]> rows)
         {
@@ -113,7 +113,7 @@ namespace MiveZa
             var ck = Eval.Win11(info); var vd = Eval.Win11Verdict(info, ck);
             // Only checks that are not passing (Kind != 0) are listed under the Windows 11
             // verdict, so a fully compatible machine shows the verdict title alone.
-            Box(sb, vd.Kind, vd.Name, ck.Where(c => c.Kind != 0).Select(c => c.Name + ": " + c.Detail));
+            Box(sb, vd.Kind, vd.Name, ck.Where(c => c.Kind != Ui.OK).Select(c => c.Name + ": " + c.Detail));
 
             // ---- RAM ----
             sb.Append("</div></div>");
