@@ -234,11 +234,11 @@ namespace MiveZa
                 g.Name = S(o, "Name");
                 g.Driver = S(o, "DriverVersion");
                 g.Vram = L(o, "AdapterRAM");
-                long reg2;
+                long regVram;
                 // The larger of the WMI value and the registry value wins. The registry map is
                 // keyed by DriverDesc, so a match needs the adapter name to equal that text
                 // exactly.
-                if (reg.TryGetValue(g.Name, out reg2) && reg2 > g.Vram) g.Vram = reg2;
+                if (reg.TryGetValue(g.Name, out regVram) && regVram > g.Vram) g.Vram = regVram;
                 // Basic display and remote adapters are kept only when no adapter has been listed
                 // before them. A real adapter listed later is still added.
                 if (g.Name.Contains("Microsoft Basic") || g.Name.Contains("Remote")) { if (s.Gpus.Count > 0) continue; }
