@@ -12,10 +12,10 @@ namespace MiveZa {
         public override int Measure(int width) {
             // The height is fixed by the 210-unit ring area plus the verdict box, which is
             // measured on the width without padding.
-            return HeadH + Ui.ToPixels(210) + Ui.ToPixels(16) + VH(width - Pad * 2) + Ui.ToPixels(22);
+            return HeadH + Ui.ToPixels(210) + Ui.ToPixels(16) + VerdictHeight(width - Pad * 2) + Ui.ToPixels(22);
         }
 
-        int VH(int w) {
+        int VerdictHeight(int w) {
             Check v = Eval.BatteryVerdict(Bat);
             return Ui.VerdictHeight(w, v.Name, v.Detail);
         }
@@ -41,7 +41,7 @@ namespace MiveZa {
             // The verdict starts 226 units down: the 200-unit ring plus 26, matching the 210 + 16
             // reserved in Measure.
             int y = b.Y + Ui.ToPixels(226);
-            Ui.Verdict(g, new Rectangle(b.X, y, b.Width, VH(b.Width)), v.Kind, v.Name, v.Detail);
+            Ui.Verdict(g, new Rectangle(b.X, y, b.Width, VerdictHeight(b.Width)), v.Kind, v.Name, v.Detail);
         }
     }
 }

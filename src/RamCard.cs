@@ -22,7 +22,7 @@ namespace MiveZa {
             // modules are never hidden when the board reports fewer slots than it has.
             int slots = Math.Max(Info.RamSlots, Info.Modules.Count);
             int sl = slots * SlotH;
-            int kv = Kv().Count * Ui.ToPixels(35);
+            int kv = Rows().Count * Ui.ToPixels(35);
             // In two columns the taller of slots or data sets the height; stacked, both add up
             // with a 16-unit gap, which must match the kx/ky layout in PaintBody.
             int body = TwoCol(w) ? Math.Max(sl, kv) : sl + Ui.ToPixels(16) + kv;
@@ -31,7 +31,7 @@ namespace MiveZa {
             return body + Ui.ToPixels(18) + Draw.AdviceHeight(w, Advice);
         }
 
-        List<Kv> Kv() {
+        List<Kv> Rows() {
             SysInfo i = Info;
             List<Kv> l = new List<Kv>();
             l.Add(new Kv(Ui.L("Instalada", "Installed", "Instalada"), Ui.Gb(i.RamTotal), Ui.Text));
@@ -79,7 +79,7 @@ namespace MiveZa {
             int ky = two ? b.Y : y + Ui.ToPixels(16);
             int kw = two ? b.Width - slotsW : b.Width;
             using (Pen divider = new Pen(Ui.Border))
-            foreach (Kv k in Kv()) {
+            foreach (Kv k in Rows()) {
                 Ui.Draw(g, k.Label, Ui.RegularFont(15.5f), Ui.Muted, new Rectangle(kx, ky, kw / 2, Ui.ToPixels(35)));
                 Ui.Draw(g, k.Value, k.Strong ? Ui.SemiboldFont(15.5f) : Ui.RegularFont(15.5f), k.Color,
                     new Rectangle(kx + kw / 3, ky, kw - kw / 3, Ui.ToPixels(35)),
