@@ -125,7 +125,7 @@ namespace MiveZa
                     var ct = o["ChassisTypes"] as ushort[];
                     if (ct != null)
                         foreach (ushort c in ct)
-                            if (new[] { 8, 9, 10, 11, 12, 14, 18, 21, 30, 31, 32 }.Contains((int)c)) s.Laptop = true;
+                            if (new[] { 8, 9, 10, 11, 12, 14, 18, 21, 30, 31, 32 }.Contains(c)) s.Laptop = true;
                 }
                 catch { }
             }
@@ -170,7 +170,7 @@ namespace MiveZa
             catch { }
             // From build 22000 on, a "Windows 10" in the caption is rewritten. "Windows 10 Pro" on
             // build 22631 becomes "Windows 11 Pro".
-            if (s.OsBuild >= 22000) s.OsName = s.OsName.Replace("Windows 10", "Windows 11");
+            if (s.IsWin11) s.OsName = s.OsName.Replace("Windows 10", "Windows 11");
 
             foreach (var o in Q("SELECT Name, Manufacturer, SocketDesignation, NumberOfCores, NumberOfLogicalProcessors, MaxClockSpeed FROM Win32_Processor"))
             {
@@ -460,8 +460,7 @@ namespace MiveZa
                     using (var h = OpenDisk(d.Number, rw))
                     {
                         if (h.IsInvalid) continue;
-                        int reqSize = 8 + 40 + 512;
-                        var buf = new byte[reqSize];
+                        var buf = new byte[8 + 40 + 512];
                         BitConverter.GetBytes(tryNo % 2 == 0 ? 50 : 49).CopyTo(buf, 0);
                         BitConverter.GetBytes(0).CopyTo(buf, 4);       // PropertyStandardQuery
                         BitConverter.GetBytes(3).CopyTo(buf, 8);       // ProtocolType: NVMe

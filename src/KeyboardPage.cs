@@ -157,9 +157,8 @@ namespace MiveZa {
             // Only keys the view counts form the total, so keys clicked off and zones that are off
             // are left out.
             var counted = kb.Keys.Where(k => kb.Counts(k)).ToList();
-            var tested = counted.Where(k => kb.Tested.Contains(k.Id)).ToList();
             stats.Total = counted.Count;
-            stats.Tested = tested.Count();
+            stats.Tested = counted.Count(k => kb.Tested.Contains(k.Id));
             stats.Extra = kb.Extras.Count;
             stats.Now = kb.Down.Count;
             stats.Max = maxDown;
